@@ -1,0 +1,35 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.IO;
+
+namespace SoltaTix
+{
+    /// <summary>
+    /// Interaction logic for EulaDialog.xaml
+    /// </summary>
+    public partial class EulaDialog : Window
+    {
+        public EulaDialog(string fileName)
+        {
+            InitializeComponent();
+
+            if (File.Exists(fileName))
+            {
+                TextRange textRange = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
+                FileStream fileStream = new FileStream(fileName, FileMode.OpenOrCreate);
+                textRange.Load(fileStream, DataFormats.Rtf);
+                fileStream.Close();
+            }
+        }
+
+        private void printButton_Click(object sender, RoutedEventArgs e)
+        {
+            PrintDialog dialog = new PrintDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                dialog.PrintDocument(((IDocumentPaginatorSource)richTextBox.Document).DocumentPaginator, "Printing EULA");
+            }
+        }
+    }
+}

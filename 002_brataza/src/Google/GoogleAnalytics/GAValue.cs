@@ -1,0 +1,7 @@
+namespace brataza.Google.GoogleAnalytics
+{
+    public static class GAValue
+    {
+        public const int Default = 0;
+    }
+}

@@ -1,0 +1,8 @@
+namespace brataza.Google.GoogleAnalytics
+{
+    public interface IAnalyticsSession
+    {
+        string GenerateSessionId();
+        string GenerateCookieValue();
+    }
+}

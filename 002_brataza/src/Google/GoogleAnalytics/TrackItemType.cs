@@ -1,0 +1,9 @@
+namespace brataza.Google.GoogleAnalytics
+{
+    public enum TrackItemType
+    {
+        Sceen,
+        Event,
+        ErrorEvent
+    }
+}

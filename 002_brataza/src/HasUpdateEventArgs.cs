@@ -1,0 +1,9 @@
+using System;
+
+namespace brataza
+{
+    class HasUpdateEventArgs:EventArgs
+    {
+        public bool HasUpdate { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace brataza.Helper
+{
+    public enum ErrorType
+    {
+        NoError,
+        ConnectError,
+        HttpError,
+        CertificateError
+    }
+}

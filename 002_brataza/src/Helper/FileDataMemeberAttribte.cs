@@ -1,0 +1,9 @@
+using System;
+
+namespace brataza.Helper
+{
+    class FileDataMemeberAttribte:Attribute
+    {
+        public string Name { get; set; }
+    }
+}

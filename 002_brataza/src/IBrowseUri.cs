@@ -1,0 +1,7 @@
+namespace brataza
+{
+    public interface IBrowseUri
+    {
+        void Browse(string uri);
+    }
+}

@@ -1,0 +1,7 @@
+namespace brataza
+{
+    public interface ILocalize
+    {
+        System.Globalization.CultureInfo GetCurrentCultureInfo();
+    }
+}

@@ -1,0 +1,7 @@
+namespace brataza
+{
+    interface INavigator
+    {
+        void Go(string uri, object context);
+    }
+}

@@ -1,0 +1,12 @@
+namespace brataza
+{
+    public enum LaunchMode
+    {
+        normal,
+        liveGuide,
+        help,
+        reportIssue,
+        feedback,
+        updateIEEmulator
+    }
+}

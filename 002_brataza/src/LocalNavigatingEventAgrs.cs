@@ -1,0 +1,7 @@
+namespace brataza {
+	
+	public	class	LocalNavigatingEventAgrs : System.EventArgs {
+		
+		public string LocalUri { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace brataza.ReportIssue
+{
+    public interface IContextItem
+    {
+        string Name { get; set; }
+        string Value { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace brataza.ReportIssue
+{
+    public interface IContextOperation : IContextItem
+    {
+        string Level { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace brataza.ReportIssue
+{
+    enum ReportState
+    {
+        InitializingContext,
+        CheckingNetwork,
+        InputSubmit,
+        Error
+    }
+}

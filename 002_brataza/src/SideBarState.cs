@@ -1,0 +1,9 @@
+namespace brataza
+{
+    enum SideBarState
+    {
+        Expanded,
+        Iconized,
+        Hidden
+    }
+}

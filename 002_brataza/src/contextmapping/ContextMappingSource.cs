@@ -1,0 +1,8 @@
+namespace brataza.contextmapping
+{
+    enum ContextMappingSource
+    {
+        Resource,
+        Network
+    }
+}
