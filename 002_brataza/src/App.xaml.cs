@@ -27,8 +27,6 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using brataza.HockeyApp;
 using brataza.Google.GoogleAnalytics;
-using brataza.RestAPI;
-using UpdateService;
 using System.Web;
 
 namespace brataza

@@ -15,14 +15,11 @@ using System.Windows.Threading;
 using mshtml;
 using System.Windows.Media.Effects;
 using Microsoft.Win32;
-using brataza.Resources.Controls;
 using brataza.ReportIssue;
 using System.IO;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Input.StylusPlugIns;
-using Ellemex.EllemexAccount;
-using brataza.Product;
 using brataza.UIControls;
 
 namespace brataza
@@ -30,7 +27,7 @@ namespace brataza
     /// <summary>
     /// Interaction logic for GetStartedPage.xaml
     /// </summary>
-    public partial class GetStartedPage : Page, IRequestSize, NavManager.INavigationBack
+    public partial class GetStartedPage : Page, IRequestSize, INavigationBack
     {
         const String tag = "GetStartedPage";
         SideBarState sideBarState = SideBarState.Hidden;

@@ -10,7 +10,6 @@
 using brataza.contextmapping;
 using brataza.Helper;
 using brataza.Service;
-using brataza.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Threading;

@@ -1,5 +1,3 @@
-using brataza.assist;
-using brataza.CheckUpdate;
 using brataza.contextmapping;
 using brataza.Helper;
 using brataza.Properties;

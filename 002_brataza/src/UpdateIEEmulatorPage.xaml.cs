@@ -3,9 +3,7 @@
  * then shuts this instance down. The start request asks for elevation through the runas verb and
  * passes the arguments "-m UpdateIEEmulator".
  */
-using EllemexAPPsLib.Models;
 using brataza.Helper;
-using brataza.RestAPI;
 using System;
 using System.Diagnostics;
 using System.Reflection;

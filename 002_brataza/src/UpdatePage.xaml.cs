@@ -2,13 +2,10 @@
  * Handles the OK button of an update page: it calls EllemexAppLauncher.LaunchNCC and then asks the
  * context-assist callback given by the creator to go back.
  */
-using EllemexAPPsLib.Models;
 using brataza.Helper;
 using brataza.EllemexConfiguration;
-using brataza.RestAPI;
 using System.Windows;
 using System.Windows.Controls;
-using UpdateService;
 
 namespace brataza
 {

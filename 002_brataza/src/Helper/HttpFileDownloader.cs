@@ -6,7 +6,6 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Globalization;
-using brataza.Helpers;
 using brataza;
 
 namespace brataza.Helper

@@ -1,7 +1,0 @@
-namespace brataza {
-	
-	public	class	LocalNavigatingEventAgrs : System.EventArgs {
-		
-		public string LocalUri { get; set; }
-	}
-}
