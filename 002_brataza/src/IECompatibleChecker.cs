@@ -43,7 +43,7 @@ namespace brataza
         private static bool IsBrwoserVersionSupproted(WebBrowser browser)
         {
             string userAgent = browser.InvokeScript(evalScript, new object[] { "navigator.userAgent" }) as string;
-            Logger.Log(userAgent, LogChannel.general);
+            Logger.Log(userAgent, "general");
             // Example: a user agent holding "MSIE 9.0;" captures "9.0", which parses to 9 and is
             // rejected, while "MSIE 10.0" gives 10 and is accepted. A user agent with no MSIE
             // token, or a version that fails to parse, counts as supported.
@@ -52,7 +52,7 @@ namespace brataza
             if (m.Success)
             {
                 string verStr = m.Groups[1].Value;
-                Logger.Debug(string.Format("Internet explorer {0} {1}",verStr,verStr.Length), LogChannel.general);
+                Logger.Debug(string.Format("Internet explorer {0} {1}",verStr,verStr.Length), "general");
                 var ver = 0f;
                 if (float.TryParse(verStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ver))
                 {
@@ -61,7 +61,7 @@ namespace brataza
                 }
                 else
                 {
-                    Logger.Debug("Internet explorer parsed " + ver, LogChannel.general);
+                    Logger.Debug("Internet explorer parsed " + ver, "general");
                 }
             }
             return true;

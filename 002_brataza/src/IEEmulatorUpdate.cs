@@ -80,7 +80,7 @@ namespace brataza
             }
             catch (Exception ex)
             {
-                Logger.Error("Can not update IEEmulatorVersion in registry, error=" + ex.Message, LogChannel.general);
+                Logger.Error("Can not update IEEmulatorVersion in registry, error=" + ex.Message, "general");
             }
         }
 

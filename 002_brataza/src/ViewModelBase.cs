@@ -4,6 +4,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace brataza
 {
@@ -11,7 +12,7 @@ namespace brataza
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected bool SetProperty<T>(ref T storage, T value, string propertyName)
+        protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
         {
             // Two nulls count as equal, so setting null over null raises nothing.
             if (object.Equals(storage, value)) return false;

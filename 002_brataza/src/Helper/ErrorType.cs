@@ -5,6 +5,8 @@ namespace brataza.Helper
         NoError,
         ConnectError,
         HttpError,
-        CertificateError
+        CertificateError,
+        Network,
+        Application
     }
 }

@@ -6,13 +6,13 @@ using brataza;
 
 namespace brataza.Helper
 {
-    class ObjectConvert
+    static class ObjectConvert
     {
         private static readonly char[] spArray = ";".ToArray();
         private static readonly char[] spEqualArray = "=".ToArray();
         private const string sp = ";";
 
-        public static string FromObject(object obj)
+        public static string FromObject(this object obj)
         {
             var properties = obj.GetType().GetProperties().Where(prop => prop.PropertyType == typeof(string) && prop.GetValue(obj) != null);
             return string.Join(sp, properties.Select(p => string.Format("{0}={1}", p.Name, p.GetValue(obj))));
