@@ -483,7 +483,7 @@ namespace brataza.EllemexConfiguration
                     if (isReadHKCU)
                     {
                         //Firstly, check current user's regkey
-                        value = Registry.GetValue(Path.Combine(Registry.CurrentUser.Name, regKeys.ElementAt(0)), key, null);
+                        value = Registry.GetValue(Registry.CurrentUser.Name + @"\" + regKeys.ElementAt(0), key, null);
                         if (value != null)
                         {
                             return value;
@@ -491,7 +491,7 @@ namespace brataza.EllemexConfiguration
                     }
 
                     //If not automatically falls back to common settings maintained for all users
-                    value = Registry.GetValue(Path.Combine(Registry.LocalMachine.Name, regKeys.ElementAt(1)), key, null);
+                    value = Registry.GetValue(Registry.LocalMachine.Name + @"\" + regKeys.ElementAt(1), key, null);
                     if (value != null)
                     {
                         return value;

@@ -79,6 +79,7 @@ namespace brataza.Helper
                         Logger.Debug(String.Format("Installed product {1}({0})", productGroupId, productGroupName), EllemexLicenseHelper.tag);
 
                         var info = new EllemexLicenseInfo();
+                        info.ProductId = (int)serialNo.GetProduct();
                         info.ProductGroupId = (int)productGroupId;
                         info.ProductName = productGroupName;
                         info.SerialNo = serialNo.GetFormattedSerialString(Ellemex.License.SerialFormat_Flag.User);
