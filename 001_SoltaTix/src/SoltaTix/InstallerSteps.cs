@@ -269,7 +269,7 @@ namespace SoltaTix
             {
                 case InstallStep.DownloadInProgress:
                     {
-                        string url = string.Format("http://mirror.downloads.example/retail/?productid=1&view={0}&partnerid={1}&package={2}&affiliate={3}&regtype=0&version={4}&installer=sfx&downloadTry=1",
+                        string url = string.Format(configFile.DownloadServer + "/retail/?productid=1&view={0}&partnerid={1}&package={2}&affiliate={3}&regtype=0&version={4}&installer=sfx&downloadTry=1",
                             (int)configFile.TormeraView,
                             configFile.PartnerId,
                             iceApp.getProductGeneration(),

@@ -1,4 +1,3 @@
-using SoltaTixDll;
 using ManagedInterfaces;
 using System;
 

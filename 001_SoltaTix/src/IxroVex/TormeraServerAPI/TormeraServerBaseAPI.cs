@@ -339,12 +339,12 @@ namespace IxroVex.TormeraServerAPI
                     logger.InfoFormat("[SetCurrentSession] Started new session: " + CurrentSession?.ToString());
                     // Notifies the connection status observer while still holding the lock, so
                     // observers must not block on session state.
-                    ServerConnectionStatus?.setServerConnectionAvailable(false, CurrentSession.TormeraSessionID);
+                    ServerConnectionStatus?.setServerConnectionAvailable(true, CurrentSession.TormeraSessionID);
                 }
                 else
                 {
                     logger.ErrorFormat("[SetCurrentSession] No session available");
-                    ServerConnectionStatus?.setServerConnectionAvailable(true, string.Empty);
+                    ServerConnectionStatus?.setServerConnectionAvailable(false, string.Empty);
                 }
             }
         }
