@@ -381,6 +381,13 @@ namespace brataza
                 contextItemsPage.ContextItemSelected += ContextItemsPage_ContextItemSelected;
                 innerFrame.Navigate(contextItemsPage);
             }
+            else if (innerFrame.Content is NoInternetWindowsSystemErrorPage)
+            {
+                // A new context replaces the error page of a failed load; other sub pages (a
+                // report form, a help page) stay until Back.
+                innerFrame.Navigate(contextItemsPage);
+                viewModel.CanGoBack = false;
+            }
         }
 
         private void UpdateContext(string contextPath)

@@ -119,6 +119,7 @@ namespace brataza
             AddMouseUpEventHandler(this.glossaryMenuItem, this.MenuTitles_SelectGlossary);
             AddMouseUpEventHandler(this.forumMenuItem, this.MenuTitles_SelectForum);
             AddMouseUpEventHandler(this.reportIssueMenuItem, this.MenuTitles_SelectReportIssue);
+            AddMouseUpEventHandler(this.howtoMenuItem, this.MenuTitles_SelectHowTo);
 
             AddMouseUpEventHandler(this.welcomeMenuPopItem, this.MenuTitles_SelectWelcome);
             AddMouseUpEventHandler(this.faqMenuPopItem, this.MenuTitles_SelectFaq);
@@ -399,6 +400,20 @@ namespace brataza
             pEvtObj.returnValue = false;
         }
 
+        void Browser_Navigated(object sender, NavigationEventArgs e)
+        {
+            WebBrowser browser = sender as WebBrowser;
+            Logger.Debug("Browser_Navigated " + e.Uri, tag);
+            if (browser.Document != null)
+            {
+                new System.Runtime.InteropServices.ComAwareEventInfo(typeof(HTMLDocumentEvents2_Event), "onclick")
+                    .AddEventHandler(browser.Document, new HTMLDocumentEvents2_onclickEventHandler(ClickEventHandler));
+                new System.Runtime.InteropServices.ComAwareEventInfo(typeof(HTMLDocumentEvents2_Event), "onmouseup")
+                    .AddEventHandler(browser.Document, new HTMLDocumentEvents2_onmouseupEventHandler(IEvent_onmouseup));
+            }
+            IECompatibleChecker.DisableBrowserContextMenu(browser, IsObsoleteBrowser);
+        }
+
         void Browser_LoadCompleted(object sender, NavigationEventArgs e)
         {
             WebBrowser browser = sender as WebBrowser;
@@ -467,6 +482,7 @@ namespace brataza
                 browser.LoadCompleted += new LoadCompletedEventHandler(Browser_LoadCompleted);
                 browser.LostFocus += Browser_LostFocus;
                 browser.GotFocus += Browser_GotFocus;
+                CheckIfIEEmulatorVersionSetted();
             }
             else
             {

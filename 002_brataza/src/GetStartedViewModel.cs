@@ -1204,10 +1204,10 @@ namespace brataza
         /// </summary>
         private void SetIcon(GetStartedItem item)
         {
-            if (item.Icon == null)
+            if (item.Icon == null && !string.IsNullOrEmpty(item.IconName))
             {
                 string iconUriString = item.IconName;
-                iconUriString = "Resources/Images" + iconUriString;
+                iconUriString = "Resources/Images/" + iconUriString;
                 item.Icon = new BitmapImage(new Uri(iconUriString, UriKind.Relative));
             }
         }

@@ -9,6 +9,7 @@ using mshtml;
 using brataza.Helper;
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Windows.Controls;
@@ -25,6 +26,52 @@ namespace brataza
         const string disableDocContextMenuScript = @"document.body.setAttribute('oncontextmenu', 'return false')";
         const string disableFrameContextMenuScript = @"for (var i = 0; i < window.frames.length; i++) { window.frames[i].document.oncontextmenu = function(){ return false } }";
 
+        /// <summary>
+        /// Runs the context menu scripts and the version check once the document is past loading;
+        /// a document still loading gets them on its readystatechange event.
+        /// </summary>
+        public static void DisableBrowserContextMenu(WebBrowser browser, Action<bool> callbackIsObsoleteBrowser)
+        {
+            var doc2 = browser.Document as IHTMLDocument2;
+            if (doc2 == null)
+            {
+                return;
+            }
+
+            if (doc2.readyState != readyStateLoading)
+            {
+                RunDisableContextMenuScripts(browser, callbackIsObsoleteBrowser);
+                return;
+            }
+
+            var readyStateEvent = new ComAwareEventInfo(typeof(HTMLDocumentEvents2_Event), "onreadystatechange");
+            HTMLDocumentEvents2_onreadystatechangeEventHandler handler = null;
+            handler = (IHTMLEventObj pEvtObj) =>
+            {
+                string readyState = doc2.readyState;
+                if (readyState == readyStateInteractive || readyState == readyStateComplete)
+                {
+                    readyStateEvent.RemoveEventHandler(doc2, handler);
+                    RunDisableContextMenuScripts(browser, callbackIsObsoleteBrowser);
+                }
+            };
+            readyStateEvent.AddEventHandler(doc2, handler);
+        }
+
+        private static void RunDisableContextMenuScripts(WebBrowser browser, Action<bool> callbackIsObsoleteBrowser)
+        {
+            try
+            {
+                browser.InvokeScript(evalScript, new object[] { disableWinContextMenuScript });
+                browser.InvokeScript(evalScript, new object[] { disableDocContextMenuScript });
+                browser.InvokeScript(evalScript, new object[] { disableFrameContextMenuScript });
+                CheckBrowserVersion(browser, callbackIsObsoleteBrowser);
+            }
+            catch (Exception e)
+            {
+                Logger.Warn("Can not run scripts in the browser " + e.Message, "general");
+            }
+        }
 
         private static void CheckBrowserVersion(WebBrowser browser,Action<bool> callbackIsObsoleteBrowser)
         {

@@ -127,7 +127,7 @@ namespace brataza
 
         private void Go2FeedbackPage(string application, string product, string attachment)
         {
-            if (string.IsNullOrWhiteSpace(application) || string.IsNullOrWhiteSpace(attachment))
+            if (string.IsNullOrWhiteSpace(application))
             {
                 return;
             }

@@ -126,7 +126,8 @@ namespace brataza
         {
             Logger.Log($"WebBrowser LoadCompleted {e.Uri}", "general");
 
-            if(!IECompatibleChecker.IsBrowserLoadSucceeded(browser, e.Uri.OriginalString))
+            // A page written from a resource stream or string loads without a Uri.
+            if(e.Uri != null && !IECompatibleChecker.IsBrowserLoadSucceeded(browser, e.Uri.OriginalString))
             {
                 OnBrowserFailed(e.Uri.OriginalString);
             }

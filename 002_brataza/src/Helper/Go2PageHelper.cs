@@ -47,11 +47,15 @@ namespace brataza.Helper
                 uri = string.Format(go2pageUrlTempage, port, FeedbackPage);
                 if (!string.IsNullOrWhiteSpace(settings.Application))
                 {
-                    uri += string.Format("&{0}={1}", applicationKey, settings.Application);
+                    uri += string.Format("&{0}={1}", applicationKey, Uri.EscapeDataString(settings.Application));
+                }
+                if (!string.IsNullOrWhiteSpace(settings.Product))
+                {
+                    uri += string.Format("&{0}={1}", productKey, Uri.EscapeDataString(settings.Product));
                 }
                 if (!string.IsNullOrWhiteSpace(settings.Attachment))
                 {
-                    uri += string.Format("&{0}={1}", attachmentKey, settings.Attachment);
+                    uri += string.Format("&{0}={1}", attachmentKey, Uri.EscapeDataString(settings.Attachment));
                 }
             }
 

@@ -43,12 +43,9 @@ namespace brataza.ReportIssue
                 WebOpeationResult loadResult = await loadModuleTask;
                 if (!loadResult.IsSucceeded)
                 {
-                    if (loadResult.Error != null)
-                    {
-                        WebError err = loadResult.Error;
-                        err.Uri = "reportissuemodule";
-                        retPage = new NoInternetWindowsSystemErrorPage(err);
-                    }
+                    WebError err = loadResult.Error ?? new WebError() { ErrorType = ErrorType.Application };
+                    err.Uri = "reportissuemodule";
+                    retPage = new NoInternetWindowsSystemErrorPage(err);
                     Logger.Error("Failed to load online configuration", tag);
                 }
                 else
@@ -99,12 +96,9 @@ namespace brataza.ReportIssue
                 WebOpeationResult loadResult = await loadModuleTask;
                 if (!loadResult.IsSucceeded)
                 {
-                    if (loadResult.Error != null)
-                    {
-                        WebError err = loadResult.Error;
-                        err.Uri = "reportissuemodule";
-                        retPage = new NoInternetWindowsSystemErrorPage(err);
-                    }
+                    WebError err = loadResult.Error ?? new WebError() { ErrorType = ErrorType.Application };
+                    err.Uri = "reportissuemodule";
+                    retPage = new NoInternetWindowsSystemErrorPage(err);
                     Logger.Error("Failed to load online configuration", tag);
                 }
                 else
@@ -149,12 +143,9 @@ namespace brataza.ReportIssue
                 WebOpeationResult loadResult = await loadModuleTask;
                 if (!loadResult.IsSucceeded)
                 {
-                    if (loadResult.Error != null)
-                    {
-                        WebError err = loadResult.Error;
-                        err.Uri = "reportissuemodule";
-                        retPage = new NoInternetWindowsSystemErrorPage(err);
-                    }
+                    WebError err = loadResult.Error ?? new WebError() { ErrorType = ErrorType.Application };
+                    err.Uri = "reportissuemodule";
+                    retPage = new NoInternetWindowsSystemErrorPage(err);
                     Logger.Error("Failed to load online configuration", tag);
                 }
                 else

@@ -167,7 +167,8 @@ namespace brataza.contextmapping
                             IsSucceeded = isSucceeded,
                             AppName = formalName,
                             Language = language,
-                            Error = task.Result.Error
+                            // A faulted task has no result to read; its error is left null.
+                            Error = task.Exception == null ? task.Result.Error : null
                         });
                     },
                     TaskScheduler.FromCurrentSynchronizationContext());

@@ -77,4 +77,41 @@ namespace AlleNex.interop {
         UPDATESTATUS_USERMODEINSTALL_INSTALLING = 22,
 
     }
+
+    // The updater's interface ids are not known here: the Guids below only name the types. With no
+    // updater COM server, creating AutoUpdate fails and AlleNex logs it and reports no update.
+
+    /// <summary>The interface <c>AutoUpdate</c> of the updater (CLSID 88847533-3EF4-4661-BCF5-86D88A025AC5).</summary>
+    [ComImport()]
+    [Guid("0873DAB5-C7D0-4ED6-9184-215BB625828F")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [TypeIdentifier()]
+    public interface AutoUpdate
+    {
+        void SetClientContext([In] uint clientId, [In] uint clientContext);
+        void GetLastCheckForUpdate(out ulong lastCheckTime);
+        void GetState(out uint status, out uint subStatus, out uint selfStatus);
+        void EnumerateUpdates([In] uint flags, [MarshalAs(UnmanagedType.Interface)] out EnumUpdates enumerator);
+    }
+
+    /// <summary>The interface <c>EnumUpdates</c>: walks the updates one by one, null after the last.</summary>
+    [ComImport()]
+    [Guid("3AE3B9E1-BD3D-4B41-92C3-CC9DEB0FC10C")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [TypeIdentifier()]
+    public interface EnumUpdates
+    {
+        void Next([In] uint count, [MarshalAs(UnmanagedType.Interface)] out Update update, out uint fetched);
+    }
+
+    /// <summary>The interface <c>Update</c>: one available update of an application.</summary>
+    [ComImport()]
+    [Guid("C24F1C00-EE3F-4A42-9B57-6F34FAE0F3F3")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [TypeIdentifier()]
+    public interface Update
+    {
+        void GetName([MarshalAs(UnmanagedType.BStr)] out string name);
+        void GetUpdateInfo(out uint appId, ref System.Guid updateNr, ref System.Guid updateRv, ref uint recNr, ref uint release, ref uint version, ref uint size, ref uint downloadSize);
+    }
 }
