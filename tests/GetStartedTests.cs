@@ -73,8 +73,13 @@ namespace brataza.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(emulatorPath, false);
-                Registry.CurrentUser.DeleteSubKeyTree(dpiAwarePath, false);
+                foreach (var path in new[] { emulatorPath, dpiAwarePath })
+                {
+                    using (var key = Registry.CurrentUser.OpenSubKey(path, true))
+                    {
+                        key?.DeleteValue("BriveVan.exe", false);
+                    }
+                }
             }
         }
     }

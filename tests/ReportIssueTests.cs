@@ -153,12 +153,18 @@ namespace brataza.Tests
             LocalStorageManager.InitLocalStorageManager();
             var target = Path.Combine(LocalStorageManager.Instance.LocalStoragePath, "ReportIssue.dll");
             File.Copy(typeof(ReportIssueManager).Assembly.Location, target, true);
+            try
+            {
+                var assembly = ModuleLoader.LoadModule("ReportIssue, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null");
 
-            var assembly = ModuleLoader.LoadModule("ReportIssue, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null");
-
-            Assert.NotNull(assembly);
-            Assert.Equal(target, assembly.Location);
-            Assert.NotNull(assembly.GetType("brataza.ReportIssue.ReportIssueManager"));
+                Assert.NotNull(assembly);
+                Assert.Equal(target, assembly.Location);
+                Assert.NotNull(assembly.GetType("brataza.ReportIssue.ReportIssueManager"));
+            }
+            finally
+            {
+                File.Delete(target);
+            }
         }
 
         [Fact]
@@ -176,8 +182,14 @@ namespace brataza.Tests
             var path = Path.Combine(folder, "ReportIssue.dll");
             var validate = typeof(ModuleLoader).GetMethod("ValidateModule", BindingFlags.NonPublic | BindingFlags.Static);
 
-            Assert.False((bool)validate.Invoke(null, new object[] { AssemblyName.GetAssemblyName(path), path, "ReportIssue, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null" }));
-            Directory.Delete(folder, true);
+            try
+            {
+                Assert.False((bool)validate.Invoke(null, new object[] { AssemblyName.GetAssemblyName(path), path, "ReportIssue, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null" }));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

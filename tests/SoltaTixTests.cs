@@ -65,7 +65,14 @@ namespace SoltaTix.Tests
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "[SoltaTix]\r\n" + settings);
-            return ConfigFile.loadConfigFile(path);
+            try
+            {
+                return ConfigFile.loadConfigFile(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         /// <summary>Makes the steps for a fresh install; the current step is static, so it starts over.</summary>
@@ -127,6 +134,7 @@ namespace SoltaTix.Tests
 
             steps.cleanup();
             Assert.False(Directory.Exists(extracted));
+            File.Delete(archive);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 /*
  * A session with a Tormera server: the server the session creator found, the session id it got
- * and the language the replies come in; PrepareRequest builds a request URL for it.
+ * and the session's language; PrepareRequest builds a request URL for it.
  */
 using System;
 using System.Collections.Specialized;
@@ -24,7 +24,7 @@ namespace IxroVex.TormeraServerAPI
 
         /// <summary>
         /// server/functionality/basePath/navigationUrl (empty parts left out) with the query
-        /// parameters, then sessionid, apiversion and lang as asked for.
+        /// parameters, then sessionid and apiversion as asked for.
         /// </summary>
         public UriBuilder PrepareRequest(string functionality, string basePath, string navigationUrl, NameValueCollection queryParams, bool useSessionId, bool useApiVersion)
         {
@@ -39,8 +39,6 @@ namespace IxroVex.TormeraServerAPI
                 query["sessionid"] = TormeraSessionID;
             if (useApiVersion)
                 query["apiversion"] = TormeraServerBaseAPI.API_VERSION;
-            if (!string.IsNullOrEmpty(Language))
-                query["lang"] = Language;
             uriBuilder.Query = query.ToString();
             return uriBuilder;
         }
