@@ -404,7 +404,7 @@ namespace brataza
         {
             WebBrowser browser = sender as WebBrowser;
             Logger.Debug("Browser_Navigated " + e.Uri, tag);
-            if (browser.Document != null)
+            if (browser.Document is IHTMLDocument2)
             {
                 new System.Runtime.InteropServices.ComAwareEventInfo(typeof(HTMLDocumentEvents2_Event), "onclick")
                     .AddEventHandler(browser.Document, new HTMLDocumentEvents2_onclickEventHandler(ClickEventHandler));

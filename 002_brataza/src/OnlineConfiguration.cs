@@ -33,6 +33,8 @@ namespace brataza
 	{
 		const string onlineConfigName = "OnlineConfig";
 		const string onlineConfigUri = "https://downloads.example/config.xml";
+		// app.dat setting that points the download elsewhere, e.g. at a server on this machine
+		const string onlineConfigUriKey = "OnlineConfigUri";
 
 		public static OnlineConfigurationManager Instance { get; private set; }
 
@@ -91,7 +93,8 @@ namespace brataza
 
 			var downloader = new HttpFileDownloader(Path.Combine(LocalStorageManager.Instance.LocalStoragePath, onlineConfigName));
 
-			string filePath = downloader.GetFilePathFromCache(onlineConfigUri, onlineConfigName);
+			string configUri = LocalStorageManager.Instance.LocalPropertyStorage.Get(onlineConfigUriKey) as string ?? onlineConfigUri;
+			string filePath = downloader.GetFilePathFromCache(configUri, onlineConfigName);
 			bool hasLocalCache = false;
 			if (filePath != null)
 			{
@@ -104,7 +107,7 @@ namespace brataza
 
 			// when we get cache, we still need to update our cache even we get a cach, in case that the network is recovered from partial outage and the online config file is updated
 			downloader
-				.DownloadFile(onlineConfigUri, onlineConfigName, !hasLocalCache)
+				.DownloadFile(configUri, onlineConfigName, !hasLocalCache)
 				.ContinueWith(task =>
 				{
 					Logger.Log("Download online config file result: " + task.Result.Status);
