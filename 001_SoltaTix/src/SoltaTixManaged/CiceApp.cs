@@ -236,11 +236,12 @@ namespace SoltaTixManaged
         private static string readMsiProperty(IntPtr database, string property)
         {
             IntPtr view, record;
-            if (MsiDatabaseOpenView(database, "SELECT `Value` FROM `Property` WHERE `Property`='" + property + "'", out view) != 0)
+            if (MsiDatabaseOpenView(database, "SELECT `Value` FROM `Property` WHERE `Property`=?", out view) != 0)
                 return string.Empty;
+            IntPtr parameters = MsiCreateRecord(1);
             try
             {
-                if (MsiViewExecute(view, IntPtr.Zero) != 0 || MsiViewFetch(view, out record) != 0)
+                if (MsiRecordSetString(parameters, 1, property) != 0 || MsiViewExecute(view, parameters) != 0 || MsiViewFetch(view, out record) != 0)
                     return string.Empty;
                 try
                 {
@@ -255,6 +256,7 @@ namespace SoltaTixManaged
             }
             finally
             {
+                MsiCloseHandle(parameters);
                 MsiCloseHandle(view);
             }
         }
@@ -364,6 +366,12 @@ namespace SoltaTixManaged
 
         [DllImport("msi.dll", CharSet = CharSet.Unicode)]
         private static extern uint MsiDatabaseOpenView(IntPtr hDatabase, string szQuery, out IntPtr phView);
+
+        [DllImport("msi.dll")]
+        private static extern IntPtr MsiCreateRecord(uint cParams);
+
+        [DllImport("msi.dll", CharSet = CharSet.Unicode)]
+        private static extern uint MsiRecordSetString(IntPtr hRecord, uint iField, string szValue);
 
         [DllImport("msi.dll")]
         private static extern uint MsiViewExecute(IntPtr hView, IntPtr hRecord);
