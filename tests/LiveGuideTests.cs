@@ -1,8 +1,8 @@
 /*
  * Live Guide: ContextMappingManager as LaunchManager creates it (network source) turning context
- * codes into operations, screen, error and path from a mapping table in the download cache, and
- * the S3 loader reporting a failed download. The downloads go to a local listener set as the
- * https proxy, which refuses them, so no test reaches the mapping store.
+ * codes into operations, screen, error and path from a mapping table in the download cache or
+ * downloaded, and the S3 loader reporting a missing table. The mapping store is a local listener
+ * set through the app.dat setting MappingStoreUri; it serves the table of Ellemex Video alone.
  */
 using System;
 using System.Collections.Concurrent;
@@ -55,12 +55,12 @@ namespace brataza.Tests
   </Context-Errors>
 </Application>";
 
-        private readonly TcpListener proxy;
+        private readonly TcpListener store;
         private readonly SynchronizationContext oldContext;
-        private readonly string oldProxy = Environment.GetEnvironmentVariable("https_proxy");
         private readonly PumpedContext context = new PumpedContext();
-        private readonly List<string> seeded = new List<string>();
-        private readonly AutoResetEvent proxyHit = new AutoResetEvent(false);
+        private readonly string cacheFolder;
+        private readonly string[] cached;
+        private readonly AutoResetEvent storeHit = new AutoResetEvent(false);
 
         public LiveGuideTests()
         {
@@ -68,26 +68,32 @@ namespace brataza.Tests
             // The loader's download continuation is scheduled on the caller's synchronization context.
             oldContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(context);
-            // A local proxy that answers every request with 502, so each download fails here.
-            proxy = new TcpListener(IPAddress.Loopback, 0);
-            proxy.Start();
-            proxy.BeginAcceptTcpClient(Refuse, null);
-            Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            store = new TcpListener(IPAddress.Loopback, 0);
+            store.Start();
+            store.BeginAcceptTcpClient(Serve, null);
+            LocalStorageManager.Instance.LocalPropertyStorage.Store("MappingStoreUri", "http://127.0.0.1:" + ((IPEndPoint)store.LocalEndpoint).Port + "/");
+            cacheFolder = Path.Combine(LocalStorageManager.Instance.LocalStoragePath, "MappingTables");
+            Directory.CreateDirectory(cacheFolder);
+            cached = Directory.GetFiles(cacheFolder);
         }
 
-        private void Refuse(IAsyncResult ar)
+        private void Serve(IAsyncResult ar)
         {
             try
             {
-                using (var client = proxy.EndAcceptTcpClient(ar))
+                using (var client = store.EndAcceptTcpClient(ar))
                 {
-                    proxy.BeginAcceptTcpClient(Refuse, null);
+                    store.BeginAcceptTcpClient(Serve, null);
                     var stream = client.GetStream();
-                    stream.Read(new byte[4096], 0, 4096);
-                    var reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 502 Bad Gateway\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                    stream.Write(reply, 0, reply.Length);
+                    var buffer = new byte[4096];
+                    string request = System.Text.Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                    string reply = request.StartsWith("GET /LiveGuide/EllemexVideo/NV_Mapping_en-us.xml ")
+                        ? "HTTP/1.1 200 OK\r\nContent-Length: " + table.Length + "\r\nConnection: close\r\n\r\n" + table
+                        : "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n";
+                    var bytes = System.Text.Encoding.ASCII.GetBytes(reply);
+                    stream.Write(bytes, 0, bytes.Length);
                 }
-                proxyHit.Set();
+                storeHit.Set();
             }
             catch (Exception)
             {
@@ -96,10 +102,13 @@ namespace brataza.Tests
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("https_proxy", oldProxy);
+            LocalStorageManager.Instance.LocalPropertyStorage.Delete("MappingStoreUri");
             SynchronizationContext.SetSynchronizationContext(oldContext);
-            proxy.Stop();
-            seeded.ForEach(File.Delete);
+            store.Stop();
+            // The seeded and the downloaded tables.
+            foreach (var file in Directory.GetFiles(cacheFolder))
+                if (Array.IndexOf(cached, file) < 0)
+                    File.Delete(file);
         }
 
         /// <summary>Puts the table in the download cache under the name HttpFileDownloader gives it.</summary>
@@ -109,12 +118,9 @@ namespace brataza.Tests
                 .GetMethod("GetMappingTableDownloadUri", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { formalName, language });
             string name = string.Format("{0}_Mapping_{1}.xml", Helper.MappingNameHelper.MapAppFormalName2Abbrevitation(formalName), language);
-            string folder = Path.Combine(LocalStorageManager.Instance.LocalStoragePath, "MappingTables");
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, string.Format("{0}_{1}_{2}.cache", name,
+            string path = Path.Combine(cacheFolder, string.Format("{0}_{1}_{2}.cache", name,
                 new DateTimeOffset(2020, 1, 1, 0, 0, 0, TimeSpan.Zero).Ticks.ToString("X02"), uri.GetHashCode().ToString("X02")));
             File.WriteAllText(path, table);
-            seeded.Add(path);
         }
 
         private static List<NewContextAddedEventArg> Listen(ContextMappingManager manager)
@@ -162,15 +168,15 @@ namespace brataza.Tests
             manager.AddContext("0102030005004", null, null);
             Assert.Equal(3, events.Count);
 
-            // The refresh download of the cached table went to the local listener and failed;
-            // the table already shown stays, with no error page.
-            Assert.True(context.RunUntil(() => proxyHit.WaitOne(0)));
+            // The refresh download of the cached table went to the store; nothing was waiting for
+            // it, so it adds no event.
+            Assert.True(context.RunUntil(() => storeHit.WaitOne(0)));
             context.RunUntil(() => false, 2000);
             Assert.Equal(3, events.Count);
         }
 
         [Fact]
-        public void FailedDownloadOfUncachedTableEndsLoadingWithError()
+        public void DownloadedTableAnswersCodesAndMissingTableEndsLoadingWithError()
         {
             ContextMappingManager.CreateContextMappingManager(ContextMappingSource.Network);
             var manager = ContextMappingManager.Instance;
@@ -181,7 +187,19 @@ namespace brataza.Tests
             Assert.True(events[0].IsLoading);
             Assert.True(context.RunUntil(() => events.Count > 1));
             Assert.True(events[1].IsLoadingFailed);
+            Assert.Equal(404, events[1].FailedReason.ErrorCode);
             Assert.Equal("Online mapping table of Ellemex Recode", events[1].FailedReason.Uri);
+
+            // The store serves this table: the waiting code is shown when it arrives, and a code
+            // sent after it gets its operations and screen.
+            Assert.True(manager.SwitchContext(app, "1.0", "en-US", null));
+            manager.AddContext("01000000000000", null, null);
+            Assert.True(events[2].IsLoading);
+            Assert.True(context.RunUntil(() => events.Count > 3));
+            Assert.Equal(new[] { "Edit" }, events[3].Opertations.ConvertAll(o => o.Name));
+            manager.AddContext("01020300050000", null, null);
+            Assert.Equal(new[] { "Edit", "Trim", "Cut" }, events[4].Opertations.ConvertAll(o => o.Name));
+            Assert.Equal("Timeline", events[4].Screen.Name);
         }
     }
 }

@@ -100,9 +100,12 @@ namespace brataza.Tests
         }
 
         [Fact]
-        public void UnknownSessionIsForbidden()
+        public void UnknownSessionOrMissingProductIsForbidden()
         {
             Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, "/GetStatus", sessionId: "12AB"));
+            // /Assist with no product: the null formal name takes BrataZaService.Assist's 403 branch.
+            // Assist itself touches App (WPF), so under Mono the request is not sent.
+            Assert.Null(EllemexApplicationInfoHelper.FormalizeProductName(null));
         }
 
         [Fact]

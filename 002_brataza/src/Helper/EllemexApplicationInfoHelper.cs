@@ -148,11 +148,15 @@ namespace brataza.Helper
         /// <summary>
         /// Names that match the first pattern, or match neither pattern, come back unchanged. A
         /// bare "Ellemex 12" becomes "Ellemex Standard 12". Matching is case-sensitive, so "ellemex
-        /// 12" stays as it is, and a null name throws from Regex.Match.
+        /// 12" stays as it is, and a null name comes back null.
         /// </summary>
         public static string FormalizeProductName(string productName)
         {
             string formatedProductName = null;
+            if (productName == null)
+            {
+                return null;
+            }
             var match = regUnformal1.Match(productName);
             if (match.Success)
             {

@@ -22,7 +22,10 @@ namespace brataza.contextmapping
         private const string tag = "ContextMappingLoaderFromS3";
 
         // s3 storage structure LiveGuide/{appname}/{abbreviation}_Mapping_{language}.xml
-        private const string s3UriTemplate = @"https://s3.mapping-store.example/LiveGuide/{0}/{1}_Mapping_{2}.xml";
+        private const string s3UriTemplate = @"{0}LiveGuide/{1}/{2}_Mapping_{3}.xml";
+        private const string s3UriBase = @"https://s3.mapping-store.example/";
+        // app.dat setting that points the base elsewhere, e.g. at a server on this machine
+        private const string s3UriBaseKey = "MappingStoreUri";
         private const string folderName = @"MappingTables";
         private const string nameTemplate = @"{0}_Mapping_{1}.xml";
 
@@ -131,7 +134,8 @@ namespace brataza.contextmapping
             string abbrevitation = MappingNameHelper.MapAppFormalName2Abbrevitation(appName);
             // For a name "X", abbreviation "Y" and language "en" this gives
             // ".../LiveGuide/X/Y_Mapping_en.xml".
-            return string.Format(s3UriTemplate, s3Name, abbrevitation, language);
+            string uriBase = LocalStorageManager.Instance.LocalPropertyStorage.Get(s3UriBaseKey) as string ?? s3UriBase;
+            return string.Format(s3UriTemplate, uriBase, s3Name, abbrevitation, language);
         }
 
         private void DownloadMappingTable(string uri, string fileName, string formalName, string language, bool force)
