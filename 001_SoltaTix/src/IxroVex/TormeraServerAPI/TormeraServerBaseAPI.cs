@@ -329,7 +329,7 @@ namespace IxroVex.TormeraServerAPI
         /// Passing null clears the session; every later request is then skipped with
         /// NoSessionAvailableException until a new session is set.
         /// </summary>
-        internal static void SetCurrentSession(SessionData newSession)
+        public static void SetCurrentSession(SessionData newSession)
         {
             using (new SessionInitLock())
             {
