@@ -12,6 +12,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using IxroVex.TormeraServerAPI;
 using ManagedInterfaces;
 using SoltaTixManaged;
@@ -138,19 +139,25 @@ namespace SoltaTix.Tests
         }
 
         [Fact]
-        public void DownloadedArchiveWithoutSignatureCannotBeUsed()
+        public void DownloadedArchiveWithoutSignatureOrThatCannotBeWrittenCannotBeUsed()
         {
             string query = null;
             using (var listener = new Listener(context => { query = context.Request.Url.Query; Answer(context, 200, "not a signed archive"); }))
             {
                 string archive = Path.GetTempFileName();
                 ExitReason? exit = null;
-                var steps = NewSteps("TormeraView=Radio\r\nProductVersion=2022.1.0\r\nDownloadServer=" + listener.BaseUri.TrimEnd('/'), archive, false, reason => exit = reason);
+                string settings = "TormeraView=Radio\r\nProductVersion=2022.1.0\r\nDownloadServer=" + listener.BaseUri.TrimEnd('/');
+                var steps = NewSteps(settings, archive, false, reason => exit = reason);
 
                 Assert.Equal(ExitReason.CannotDownloadArchive, TickUntilExit(steps, () => exit));
                 Assert.Contains("view=3&", query);
                 Assert.Contains("package=2022&", query);
                 Assert.False(File.Exists(archive));
+
+                // An archive path whose folder is missing ends the step instead of waiting forever.
+                exit = null;
+                steps = NewSteps(settings, Path.Combine(Path.GetTempPath(), "SoltaTixNoSuchFolder", "setup.exe"), false, reason => exit = reason);
+                Assert.Equal(ExitReason.CannotDownloadArchive, TickUntilExit(steps, () => exit));
             }
         }
 
@@ -185,12 +192,20 @@ namespace SoltaTix.Tests
             Api(TormeraServerBaseAPI apiBase) : base(apiBase) { }
             public static TormeraServerBaseAPI Get(string path, NameValueCollection query) { return GET("recommendations", path, query); }
             public static TormeraServerBaseAPI Post(string path, Dictionary<string, object> body) { return POST("wishes", path, body, true); }
+            public static TormeraServerBaseAPI PostText(string path, string text) { return POSTText("wishes", path, text, false); }
+            public static TormeraServerBaseAPI PostValues(string path, NameValueCollection values) { return POST_WithNameValueCollection("wishes", path, values); }
         }
 
         class SessionCreator : TormeraServerBaseAPI.ISessionCreator
         {
             public readonly List<SessionData> Rediscoveries = new List<SessionData>();
-            public void onErrorNeedsRediscovery(SessionData sessionData) { Rediscoveries.Add(sessionData); }
+            public bool Fail;
+            public void onErrorNeedsRediscovery(SessionData sessionData)
+            {
+                Rediscoveries.Add(sessionData);
+                if (Fail)
+                    throw new InvalidOperationException("no server found");
+            }
         }
 
         class ConnectionStatus : IServerConnectionStatus
@@ -256,6 +271,30 @@ namespace SoltaTix.Tests
         }
 
         [Fact]
+        public async Task TextAndNameValuePostsSendTheirValuesUnchanged()
+        {
+            string body = null;
+            using (var listener = new Listener(context =>
+            {
+                using (var reader = new StreamReader(context.Request.InputStream))
+                    body = reader.ReadToEnd();
+                Answer(context, 200, "{}");
+            }))
+            {
+                StartSession(listener);
+                var text = Api.PostText("wishlist", "Jazz & Blues");
+                await text.RequestAsync();
+                Assert.Null(text.Error);
+                Assert.Equal("Jazz & Blues", body);
+
+                var values = Api.PostValues("wishlist", new NameValueCollection { { "title", "a+b %2B" } });
+                values.Request();
+                Assert.Null(values.Error);
+                Assert.Contains("\"title\":\"a+b %2B\"", body);
+            }
+        }
+
+        [Fact]
         public void ErrorBodyBecomesServerError()
         {
             int apiErrors = 0;
@@ -301,6 +340,12 @@ namespace SoltaTix.Tests
 
                     Assert.Equal(HttpStatusCode.ServiceUnavailable, api.Error.HttpStatusCode);
                     Assert.Equal(new[] { session }, creator.Rediscoveries);
+
+                    // A creator that throws does not block the rediscoveries after it.
+                    creator.Fail = true;
+                    Assert.Throws<InvalidOperationException>(() => Api.Get("dashboard", null).Request());
+                    Assert.Throws<InvalidOperationException>(() => Api.Get("dashboard", null).Request());
+                    Assert.Equal(3, creator.Rediscoveries.Count);
                 }
             }
             finally

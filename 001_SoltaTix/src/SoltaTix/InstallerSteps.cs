@@ -191,7 +191,7 @@ namespace SoltaTix
             try
             {
 
-                using (FileStream archive = File.OpenWrite(filePath))
+                using (FileStream archive = File.Create(filePath))
                 {
                     using (HttpClient client = new HttpClient())
                     {
@@ -241,9 +241,11 @@ namespace SoltaTix
         async Task downloadAndCheckArchive(string url, string filePath, CancellationToken token)
         {
             await downloadArchive(url, filePath, token);
+            // A missing archive, e.g. one that could not be created, ends the download step too.
+            ExitReason ret = ExitReason.CannotDownloadArchive;
             if (File.Exists(filePath))
             {
-                ExitReason ret = ExitReason.Success;
+                ret = ExitReason.Success;
                 string RS_SIGNATURE_RDN_TYPE = "C=DE, S=Sample State, L=Sampletown, O=Tormera AG, OU=Digital ID Class 3 - Microsoft Software Validation v2, CN=Tormera AG";
                 if (token.IsCancellationRequested || !iceApp.verifyEmbeddedSignature(filePath, RS_SIGNATURE_RDN_TYPE))
                 {
@@ -255,11 +257,11 @@ namespace SoltaTix
                     catch (Exception)
                     { };
                 }
+            }
 
-                lock (sfxArchive_Synch)
-                {
-                    sfxArchiveDownloadEnded = ret;
-                }
+            lock (sfxArchive_Synch)
+            {
+                sfxArchiveDownloadEnded = ret;
             }
         }
 

@@ -24,7 +24,7 @@ namespace SoltaTix
                     RegistrySecurity accessControl = rsInstKey.GetAccessControl();
                     RegistryAccessRule rule = new RegistryAccessRule(
                         worldUserName.ToString(),
-                        RegistryRights.FullControl,
+                        RegistryRights.ReadKey | RegistryRights.WriteKey,
                         InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                         PropagationFlags.None,
                         AccessControlType.Allow

@@ -477,9 +477,10 @@ namespace IxroVex.TormeraServerAPI
             // PrepareRequest added or changed.
             queryParams = HttpUtility.ParseQueryString(uriBuilder.Query);
 
-            // Values are decoded so they go into the JSON body as plain text; duplicate keys
-            // collapse into one comma-joined value, as NameValueCollection returns them.
-            Dictionary<string, object> keyValuePairs = queryParams.AllKeys.ToDictionary(key => key, key => (object)HttpUtility.UrlDecode(queryParams[key]));
+            // ParseQueryString has already decoded the values, so they go into the JSON body as
+            // plain text; duplicate keys collapse into one comma-joined value, as
+            // NameValueCollection returns them.
+            Dictionary<string, object> keyValuePairs = queryParams.AllKeys.ToDictionary(key => key, key => (object)queryParams[key]);
 
             return POST(functionality, url, keyValuePairs, false);
         }
@@ -855,9 +856,6 @@ namespace IxroVex.TormeraServerAPI
                                 size = requestData.Text4POST.Length;
                             }
                         }
-
-                        // Overwrites the size with the position of the underlying request stream.
-                        size = (int)stream.Position;
                     }
 
                 }
@@ -979,19 +977,28 @@ namespace IxroVex.TormeraServerAPI
 
                 // Only one rediscovery is started at a time; a request failing while one runs just
                 // logs and returns.
-                if (isRediscoveryRunning)
+                using (new SessionInitLock())
                 {
-                    logger.WarnFormat("Skipped rediscovery because another one is already running (requestUrl={0})", requestUrl.AbsoluteUri);
-                    return;
+                    if (isRediscoveryRunning)
+                    {
+                        logger.WarnFormat("Skipped rediscovery because another one is already running (requestUrl={0})", requestUrl.AbsoluteUri);
+                        return;
+                    }
+                    isRediscoveryRunning = true;
                 }
-                isRediscoveryRunning = true;
 
                 logger.WarnFormat("Server requested a new session: {0} CurrentSession={1}", requestUrl.AbsoluteUri, CurrentSession);
 
-                // Passes the session this request was built with, not CurrentSession, so the
-                // creator can tell whether the failed session is still the current one.
-                sessionCreator?.onErrorNeedsRediscovery(RequestSession);
-                isRediscoveryRunning = false;
+                try
+                {
+                    // Passes the session this request was built with, not CurrentSession, so the
+                    // creator can tell whether the failed session is still the current one.
+                    sessionCreator?.onErrorNeedsRediscovery(RequestSession);
+                }
+                finally
+                {
+                    isRediscoveryRunning = false;
+                }
             }
         }
 
