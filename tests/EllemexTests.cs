@@ -18,6 +18,7 @@ namespace brataza.Tests
     {
         // Product line 1035 ("Ellemex 12") of ellemex_families.xml; its application 352 is Ellemex Express.
         const string ellemex12Key = @"Software\Ellemex\Ellemex 12";
+        static readonly Tuple<string, int>[] ellemex12Apps = { Tuple.Create("Express", 352), Tuple.Create("Other", 999) };
 
         /// <summary>
         /// The reader detects the installed products once, when first touched: build it again on
@@ -29,19 +30,19 @@ namespace brataza.Tests
             reader.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Activator.CreateInstance(reader, true));
         }
 
-        /// <summary>Writes an installed Ellemex 12 with Ellemex Express and an unknown application, runs check, removes the keys.</summary>
-        static void WithEllemex12Installed(Action check)
+        /// <summary>Writes an installed product line with the applications ("Ellemex " + name, id), runs check, removes the keys.</summary>
+        static void WithInstalled(string lineKey, Tuple<string, int>[] apps, Action check)
         {
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\Ellemex"));
             try
             {
-                using (var shared = Registry.LocalMachine.CreateSubKey(ellemex12Key + @"\Shared"))
+                using (var shared = Registry.LocalMachine.CreateSubKey(lineKey + @"\Shared"))
                 {
                     shared.SetValue("FamilyLanguage", "en-US");
                 }
-                foreach (var app in new[] { Tuple.Create("Express", 352), Tuple.Create("Other", 999) })
+                foreach (var app in apps)
                 {
-                    using (var key = Registry.LocalMachine.CreateSubKey(ellemex12Key + @"\Installer\Applications\" + app.Item1))
+                    using (var key = Registry.LocalMachine.CreateSubKey(lineKey + @"\Installer\Applications\" + app.Item1))
                     {
                         key.SetValue("ProductName", "Ellemex " + app.Item1);
                         key.SetValue("ProductVersion", "12.0.1");
@@ -82,7 +83,7 @@ namespace brataza.Tests
         [Fact]
         public void InstalledProductLineListsItsConfiguredApplicationsWithVersions()
         {
-            WithEllemex12Installed(() =>
+            WithInstalled(ellemex12Key, ellemex12Apps, () =>
             {
                 Assert.True(EllemexConfigAccessor.Instance.IsEllemexProductInstalled);
                 Assert.Equal(1035, EllemexConfigAccessor.Instance.ProductLineId);
@@ -93,9 +94,20 @@ namespace brataza.Tests
         }
 
         [Fact]
+        public void ControlCenterIsListedOnceForItsOwnProductLine()
+        {
+            WithInstalled(@"Software\Ellemex\Ellemex 11", new[] { Tuple.Create("ControlCenter", 63), Tuple.Create("Express", 242) }, () =>
+            {
+                var apps = EllemexApplicationInfoHelper.GetInstalledApplicationNameVersions(1024);
+                Assert.Equal(2, apps.Count);
+                Assert.Single(apps, a => a.Name == "Ellemex ControlCenter");
+            });
+        }
+
+        [Fact]
         public void ProductIsFoundByGroupIdOnlyWhenInstalled()
         {
-            WithEllemex12Installed(() =>
+            WithInstalled(ellemex12Key, ellemex12Apps, () =>
             {
                 EllemexProduct product = EllemexConfigAccessor.Instance.GetProductByProductGroupId(1035);
                 Assert.Equal("12", product.GenId);

@@ -35,8 +35,16 @@ namespace brataza.Tests
             Assert.Equal("da", MappingNameHelper.MapLanguage("Ellemex Video", "da-DK"));
             // "de" appears only as part of "de-de", so de-AT falls back to the default.
             Assert.Equal(EllemexAppConstants.DefaultLang, MappingNameHelper.MapLanguage("EllemexVideo", "de-AT"));
+            // An application without a tag gets the default too.
+            Assert.Equal(EllemexAppConstants.DefaultLang, MappingNameHelper.MapLanguage("Unknown App", "de-DE"));
             Assert.Equal("NV", MappingNameHelper.MapAppFormalName2Abbrevitation("Ellemex Video"));
             Assert.Null(MappingNameHelper.MapAppFormalName2Name("Unknown App"));
+        }
+
+        [Fact]
+        public void BareChineseLocaleNameGivesSimplifiedScript()
+        {
+            Assert.Equal("zh-Hans", LocalizeSupport.GetCultureInfoNameFromAndroidlocalName("zh"));
         }
 
         [Fact]

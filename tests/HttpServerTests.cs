@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -18,6 +19,16 @@ namespace brataza.Tests
             {
                 var body = new MemoryStream(Encoding.UTF8.GetBytes(httpData.Method + " " + httpData.Uri.Query));
                 return new HttpResponseData { Status = 200, ContentType = "text/plain", ContentLength = body.Length, Body = body };
+            }
+        }
+
+        class FailingApi : IAPIDefinition
+        {
+            public string Uri { get { return "/TestFail"; } }
+
+            public HttpResponseData CallApi(HttpRequestData httpData)
+            {
+                throw new InvalidOperationException("handler failed");
             }
         }
 
@@ -55,11 +66,12 @@ namespace brataza.Tests
         private static string baseUri;
 
         [Fact]
-        public void RegisteredApiAnswersAndUnknownPathIsNotFound()
+        public void RegisteredApiAnswersAndUnknownPathIsNotFoundAndFailingApiIsAnError()
         {
             string uri = StartServer();
             Assert.NotNull(uri);
-            using (var client = new HttpClient())
+            Server.Instance.ReqRespHandler.RegisterApi(new FailingApi());
+            using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
             {
                 var ok = client.GetAsync(uri + "/testecho?a=1").Result;
                 Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
@@ -67,6 +79,9 @@ namespace brataza.Tests
 
                 var missing = client.GetAsync(uri + "/NoSuchApi").Result;
                 Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+
+                // A handler that throws answers 500 instead of leaving the client waiting.
+                Assert.Equal(HttpStatusCode.InternalServerError, client.GetAsync(uri + "/TestFail").Result.StatusCode);
             }
         }
     }

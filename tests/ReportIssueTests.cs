@@ -9,10 +9,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using brataza.contextmapping;
 using brataza.Helper;
 using brataza.ReportIssue;
+using brataza.Screenshot;
 using Xunit;
 
 namespace brataza.Tests
@@ -129,6 +131,29 @@ namespace brataza.Tests
             {
                 File.Delete(attachment);
             }
+        }
+
+        [Fact]
+        public void ProductTextAndFormContentKeepEveryValue()
+        {
+            // The supported products reach the module as "Name=...;Id=..." text.
+            var product = new SupportedProduct { Name = "Ellemex 13 a=b", Id = "1036" };
+            Assert.Equal("Ellemex 13 a=b", ObjectConvert.FromString<SupportedProduct>(product.FromObject()).Name);
+
+            Assert.Equal("Name=a%20b&Count=3", Commons.ToHtmlEncodeString(new { Name = "a b", Count = 3 }));
+        }
+
+        [Fact]
+        public void ClipboardHtmlHoldsTheDocumentOnceWithUtf8FragmentOffsets()
+        {
+            var convert = typeof(ClipboardHelper).GetMethod("ConvertToWindowsFormat", BindingFlags.NonPublic | BindingFlags.Static);
+            string html = (string)convert.Invoke(null, new object[] { "<html lang=\"en\"><body>Hi \U0001F600!</body></html>" });
+
+            Assert.Single(Regex.Matches(html, "<html lang"));
+            byte[] bytes = Encoding.UTF8.GetBytes(html);
+            int start = int.Parse(Regex.Match(html, @"StartFragment:(\d+)").Groups[1].Value);
+            int end = int.Parse(Regex.Match(html, @"EndFragment:(\d+)").Groups[1].Value);
+            Assert.Equal("Hi \U0001F600!", Encoding.UTF8.GetString(bytes, start, end - start));
         }
 
         [Fact]

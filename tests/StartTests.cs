@@ -4,10 +4,12 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using brataza.Helper;
@@ -29,6 +31,17 @@ namespace brataza.Tests
             {
                 LastQuery = httpData.Method + " " + httpData.Uri.Query;
                 return new HttpResponseData { Status = 200 };
+            }
+        }
+
+        /// <summary>Reads a form body the way /Assist and /SendContext do.</summary>
+        class FormReader : BrataZaServiceAPI
+        {
+            public FormReader() : base(null) { }
+
+            public NameValueCollection Read(string body)
+            {
+                return ParseContent(new HttpRequestData { ContentType = urlFormMime, Body = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(body))) });
             }
         }
 
@@ -100,6 +113,15 @@ namespace brataza.Tests
         }
 
         [Fact]
+        public void FormValuesKeepTheirEncodedAmpersandEqualsAndPlus()
+        {
+            var values = new FormReader().Read("Context=01020304050607&Message=a%26b%3Dc%2Bd&Error=x+y");
+            Assert.Equal("01020304050607", values["Context"]);
+            Assert.Equal("a&b=c+d", values["Message"]);
+            Assert.Equal("x y", values["Error"]);
+        }
+
+        [Fact]
         public void UnknownSessionOrMissingProductIsForbidden()
         {
             Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Get, "/GetStatus", sessionId: "12AB"));
@@ -143,6 +165,16 @@ namespace brataza.Tests
             storage.Save();
             if (!existed)
                 File.Delete(file);
+
+            // Deleting the last setting is saved too.
+            string single = Path.GetTempFileName();
+            var store = PropertyStorageFactory.CreateFileStorage(single);
+            store.Store(key, true);
+            store.Save();
+            store.Delete(key);
+            store.Save();
+            Assert.Null(PropertyStorageFactory.CreateFileStorage(single).Get(key));
+            File.Delete(single);
         }
     }
 }

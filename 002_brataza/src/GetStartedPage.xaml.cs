@@ -438,7 +438,7 @@ namespace brataza
 
             if (anchor == null)
             {
-                StartWebUri(anchor.outerHTML);
+                return false;
             }
             else if (anchor.href != null)
             {

@@ -628,9 +628,9 @@ namespace brataza
         }
 
         /// <summary>
-        /// Selects the named sub item through the item and uses the sub item's own address when no
-        /// uri is passed. It then records and navigates, and finally marks exactly one selection
-        /// slot. A null item makes the call a no-op.
+        /// Selects the named sub item through the item and uses the sub item's own address, or else
+        /// the item's, when no uri is passed. It then records and navigates, and finally marks
+        /// exactly one selection slot. A null item makes the call a no-op.
         /// </summary>
         private void SetSelectSubItemInternal(GetStartedItem item, string name, string uri = null, bool isRecordingHistory = true)
         {
@@ -642,6 +642,10 @@ namespace brataza
                     if (item.SelectSubItem != null && !string.IsNullOrEmpty(item.SelectSubItem.Uri))
                     {
                         uri = item.SelectSubItem.Uri;
+                    }
+                    else
+                    {
+                        uri = item.Uri;
                     }
                 }
                 // The context must be built before AddUriIntoManager, which reads navContext;
@@ -1835,7 +1839,7 @@ namespace brataza
                 else
                 {
                     Uri castUriSubItem = new Uri(item.Uri);
-                    if (castUriSubItem.Host != castUri.Host && castUri.Host.StartsWith(castUriSubItem.Host) || castUri.Scheme != castUriSubItem.Scheme)
+                    if (castUriSubItem.Host != castUri.Host || castUri.Scheme != castUriSubItem.Scheme)
                     {
                         isLegal = false;
                     }

@@ -62,6 +62,7 @@ namespace brataza
                     // Any stored value is overwritten with a DWORD, which is the kind
                     // DoGetIEEmulatorVersion can unbox to int.
                     regKey.SetValue(knowhowplus, regVal, RegistryValueKind.DWord);
+                    regKey.Close();
                 }
 
                 regKey = Registry.CurrentUser.OpenSubKey(dpiAwarePath, true);
@@ -76,6 +77,7 @@ namespace brataza
 
                     // A value of 1 turns FEATURE_96DPI_PIXEL on for this executable.
                     regKey.SetValue(knowhowplus, 1, RegistryValueKind.DWord);
+                    regKey.Close();
                 }
             }
             catch (Exception ex)
@@ -125,6 +127,10 @@ namespace brataza
                     }
                     catch (InvalidCastException)
                     { }
+                    finally
+                    {
+                        regKey.Close();
+                    }
                 }
             }
 

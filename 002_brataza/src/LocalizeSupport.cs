@@ -76,8 +76,9 @@ namespace brataza
                 else
                 {
                     // Otherwise the region's ending decides, ignoring case: "zh-CN" or "zh-cn"
-                    // gives "zh-Hans", and "zh-TW" or "zh-HK" gives "zh-Hant".
-                    if (seg[1].EndsWith(zhcn, StringComparison.OrdinalIgnoreCase))
+                    // gives "zh-Hans", and "zh-TW" or "zh-HK" gives "zh-Hant"; a bare "zh" gives
+                    // "zh-Hans".
+                    if (seg.Length == 1 || seg[1].EndsWith(zhcn, StringComparison.OrdinalIgnoreCase))
                     {
                         return zh + splitor[0] + zhHans;
                     }

@@ -124,15 +124,17 @@ namespace brataza
 
                 // FromVisual needs the window to already have a presentation source. The transform
                 // turns device pixels into device-independent units, e.g. at 150% scaling a 2880
-                // by 1620 work area becomes 1920 by 1080. Only the size is transformed; the left
-                // and top edges are passed on as read.
+                // by 1620 work area becomes 1920 by 1080. The left and top edges are transformed
+                // the same way.
                 Matrix transform = PresentationSource.FromVisual(window).CompositionTarget.TransformFromDevice;
+
+                Point origin = transform.Transform(new Point(windowScreenInfo.WorkArea.Left, windowScreenInfo.WorkArea.Top));
 
                 Point corner = transform.Transform(new Point(windowScreenInfo.WorkArea.Right - windowScreenInfo.WorkArea.Left, 
 
                     windowScreenInfo.WorkArea.Bottom - windowScreenInfo.WorkArea.Top));
 
-                return new Rect(windowScreenInfo.WorkArea.Left, windowScreenInfo.WorkArea.Top, 
+                return new Rect(origin.X, origin.Y, 
 
                     corner.X, corner.Y);
 

@@ -114,6 +114,7 @@ namespace brataza.EllemexConfiguration
             }
 
             var values = regKey.GetValueNames();
+            regKey.Close();
             if (values.Length == 0)
             {
                 return null;

@@ -24,7 +24,7 @@ namespace brataza.Helper
         /// <returns>Seconds from epoch</returns>
         public static Int32 ToUnixTime(DateTime current)
         {
-            return (Int32)(current.Subtract(Epoch)).TotalSeconds;
+            return (Int32)(current.ToUniversalTime().Subtract(Epoch)).TotalSeconds;
         }
 
         /// <summary> Extend the function of NULL
@@ -100,7 +100,7 @@ namespace brataza.Helper
 
         public static bool IsEmail(string email)
         {
-            return System.Text.RegularExpressions.Regex.IsMatch(email, @"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+            return System.Text.RegularExpressions.Regex.IsMatch(email, @"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
         }
 
         public static T GetRegistryValue<T>(RegistryKey rootKey, string path, string keyName)
@@ -150,7 +150,7 @@ namespace brataza.Helper
                 object value = prop.GetValue(data);
                 if (value!=null)
                 {
-                    string enString = System.Uri.EscapeDataString(value as string);
+                    string enString = System.Uri.EscapeDataString(value.ToString());
                     formContent += string.Format("{0}={1}&", prop.Name, enString);
                 }
             }

@@ -82,8 +82,8 @@ namespace brataza.Helper
 
         /// <summary>
         /// Returns null when nothing is found for the group. The ControlCenter entry from group
-        /// 1024 is added only to a non-empty list, so an empty or null result is returned
-        /// unchanged.
+        /// 1024 is added only to a non-empty list that lacks it, so an empty or null result is
+        /// returned unchanged.
         /// </summary>
         public static ICollection<ApplicationInfo> GetInstalledApplicationNameVersions(int productGroudId)
         {
@@ -91,7 +91,7 @@ namespace brataza.Helper
             if (apps != null && apps.Any())
             {
                 ApplicationInfo nccAppInfo = GetNCCAppInfo();
-                if (nccAppInfo != null)
+                if (nccAppInfo != null && !apps.Any(app => app.Name == nccAppInfo.Name))
                 {
                     apps.Add(nccAppInfo);
                 }
@@ -349,6 +349,7 @@ namespace brataza.Helper
                 if (regKey != null)
                 {
                     var subKeys = regKey.GetSubKeyNames();
+                    regKey.Close();
                     if (subKeys != null)
                     {
                         // Subkey "0" must be visited before the others, because any app subkey

@@ -100,7 +100,7 @@ namespace brataza.Helper
             List<Property> properties = null;
             lock (this)
             {
-                if (_storageData != null && _storageData.Any())
+                if (_storageData != null)
                 {
                     properties = new List<Property>();
                     foreach (var p in _storageData)

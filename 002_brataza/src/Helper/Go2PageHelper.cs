@@ -39,7 +39,7 @@ namespace brataza.Helper
                 }
                 if (!string.IsNullOrWhiteSpace(settings.Window))
                 {
-                    uri += "&" + WindowKey + "=" + settings.Window;
+                    uri += "&" + WindowKey + "=" + Uri.EscapeDataString(settings.Window);
                 }
             }
             else if (mode1 == LaunchMode.feedback)

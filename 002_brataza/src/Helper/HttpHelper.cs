@@ -145,11 +145,10 @@ namespace brataza.Helper
         public async Task<HttpResult> Post(string uri, Stream streamData, string fileName, string contentType, IEnumerable<KeyValuePair<string, string>> headers = null)
         {
             HttpResult result = new HttpResult();
-            int len = (int)streamData.Length;
-
-            byte[] buff = new byte[len];
-
-            await streamData.ReadAsync(buff, 0, len);
+            // A single read may return fewer bytes than asked for; the copy reads to the end.
+            MemoryStream copy = new MemoryStream();
+            await streamData.CopyToAsync(copy);
+            byte[] buff = copy.ToArray();
 
             ByteArrayContent contentItem = new ByteArrayContent(buff);
             contentItem.Headers.Add(contentTypeKey, contentType);
@@ -200,10 +199,9 @@ namespace brataza.Helper
         public async Task<HttpResult> Post(string uri, string formData, Stream streamData, string fileName, string contentType, IEnumerable<KeyValuePair<string, string>> headers = null)
         {
             HttpResult result = new HttpResult();
-            int len = (int)streamData.Length;
-            byte[] buff = new byte[len];
-
-            await streamData.ReadAsync(buff, 0, len);
+            MemoryStream copy = new MemoryStream();
+            await streamData.CopyToAsync(copy);
+            byte[] buff = copy.ToArray();
 
             HttpContent contentFormData = new StringContent(formData, Encoding.UTF8, formContentType);
 
@@ -352,6 +350,8 @@ namespace brataza.Helper
                 result.Exception = e;
             }
 
+            // Disposing the form disposes the file streams it holds.
+            multiContent.Dispose();
             return result;
         }
 

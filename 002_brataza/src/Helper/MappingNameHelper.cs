@@ -19,6 +19,10 @@ namespace brataza.Helper
         {
             language = language.ToLower();
             EllemexAppTagAttribute tag = EllemexAppConstants.GetAppNamesByFormalName(formalName);
+            if (tag == null)
+            {
+                return EllemexAppConstants.DefaultLang;
+            }
 
             if (tag.Languages.Contains(language))
             {
@@ -28,14 +32,9 @@ namespace brataza.Helper
          
             string shortLanguage = language.Substring(0, 2);
 
-            int index = tag.Languages.IndexOf(shortLanguage);
-
-            if (index != -1)
+            if (tag.Languages.Split(EllemexAppConstants.Splitor).Contains(shortLanguage))
             {
-                if(index+2== tag.Languages.Length|| tag.Languages[index+2]==',' )
-                {
-                    return shortLanguage;
-                }
+                return shortLanguage;
             }
 
             return EllemexAppConstants.DefaultLang;

@@ -25,7 +25,7 @@ namespace brataza.Helper
             var properties = obj.GetType().GetProperties();
             foreach (var group in groups)
             {
-                var items = group.Split(spEqualArray, StringSplitOptions.RemoveEmptyEntries);
+                var items = group.Split(spEqualArray, 2, StringSplitOptions.RemoveEmptyEntries);
                 var prop = properties.FirstOrDefault(p => p.Name == items[0]);
                 if (prop != null)
                 {

@@ -99,9 +99,28 @@ namespace HttpServer
 
             if (definition != null)
             {
-                HttpRequestData reqData = CreateRequestData(req);
-                HttpResponseData respData = definition.CallApi(reqData);
-                SetResponse(resp, respData);
+                try
+                {
+                    HttpRequestData reqData = CreateRequestData(req);
+                    HttpResponseData respData = definition.CallApi(reqData);
+                    SetResponse(resp, respData);
+                }
+                catch (Exception)
+                {
+                    // The client gets an answer instead of waiting for one: a 500 while nothing is
+                    // sent, else the end of the connection.
+                    try
+                    {
+                        resp.StatusCode = 500;
+                        resp.ContentLength64 = 0;
+                        resp.OutputStream.Close();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        resp.Abort();
+                    }
+                    throw;
+                }
             }
             else
             {

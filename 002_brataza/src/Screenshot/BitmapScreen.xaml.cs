@@ -391,8 +391,8 @@ namespace brataza.Screenshot
         void BitmapScreen_Loaded(object sender, RoutedEventArgs e)
         {
 
-            Top = 0 - ((ActualWidth - can.Width) / 2);
-            Left = 0 - ((ActualHeight - can.Height) / 2);
+            Top = 0 - ((ActualHeight - can.Height) / 2);
+            Left = 0 - ((ActualWidth - can.Width) / 2);
 
         }
 
@@ -413,6 +413,7 @@ namespace brataza.Screenshot
             }
             else
             {
+                bmpScreen.Dispose( );
                 this.DialogResult = false;
                 this.Close( );
             }
@@ -435,6 +436,7 @@ namespace brataza.Screenshot
                 Rect rect = screen.SelectRect;
                 if (rect.Width == 0 || rect.Height == 0)
                 {
+                    _isHandle = false;
                     return;
                 }
                 var sour = PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow);

@@ -84,8 +84,8 @@ namespace brataza.Screenshot
                     {
                         clipboardString.Append(
                             html,
-                            htmlOpenIdx > -1 ? htmlOpenIdx : 0,
-                            bodyOpenEndIdx - (htmlOpenIdx > -1 ? htmlOpenIdx : 0));
+                            htmlOpenIdx > -1 ? htmlOpenEndIdx : 0,
+                            bodyOpenEndIdx - (htmlOpenIdx > -1 ? htmlOpenEndIdx : 0));
                     }
                     clipboardString.Append(StartFragment);
                     fragmentStart = GetByteCount(clipboardString);
@@ -149,7 +149,8 @@ namespace brataza.Screenshot
             for ( int i = start; i < end; i++ )
             {
                 _byteCount[0] = sb[i];
-                count += Encoding.UTF8.GetByteCount(_byteCount);
+                // Each half of a surrogate pair counts 2 of the pair's 4 UTF-8 bytes.
+                count += char.IsSurrogate(sb[i]) ? 2 : Encoding.UTF8.GetByteCount(_byteCount);
             }
             return count;
         }
@@ -289,7 +290,10 @@ namespace brataza.Screenshot
         {
 
             var dataobject = new DataObject( );
-            dataobject.SetImage(new System.Windows.Media.Imaging.BitmapImage(new Uri(fileLocation)));
+            var image = new System.Windows.Media.Imaging.BitmapImage(new Uri(fileLocation));
+            // Frozen, so that the copy thread may read it.
+            image.Freeze( );
+            dataobject.SetImage(image);
             DoCopy(dataobject);
 
         }

@@ -78,8 +78,8 @@ namespace brataza.Service
             if (httpData.ContentType.StartsWith(urlFormMime))
             {
                 string content = httpData.Body.ReadToEnd();
-                content = HttpUtility.UrlDecode(content);
-                Logger.Debug("Content:" + content, tag);
+                Logger.Debug("Content:" + HttpUtility.UrlDecode(content), tag);
+                // ParseQueryString decodes each value once it has split the pairs.
                 collection = HttpUtility.ParseQueryString(content);
             }
             else

@@ -45,9 +45,11 @@ namespace brataza.contextmapping
 
         private ContextApplication LoadContextApplication(string uri)
         {
-            XmlReader reader = XmlReader.Create((Application.GetResourceStream(new Uri(uri))).Stream, new XmlReaderSettings() { ConformanceLevel = ConformanceLevel.Document });
-            XmlSerializer serializer = new XmlSerializer(typeof(ContextApplication));
-            return serializer.Deserialize(reader) as ContextApplication;
+            using (XmlReader reader = XmlReader.Create((Application.GetResourceStream(new Uri(uri))).Stream, new XmlReaderSettings() { ConformanceLevel = ConformanceLevel.Document, CloseInput = true }))
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(ContextApplication));
+                return serializer.Deserialize(reader) as ContextApplication;
+            }
         }
 
         private ContextApplication LoadDefaultContextApplication(string shortAppName)
