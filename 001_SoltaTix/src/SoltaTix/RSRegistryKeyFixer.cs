@@ -10,7 +10,7 @@ namespace SoltaTix
 {
     class RSRegistryKeyFixer
     {
-        static log4net.ILog logger = LogManager.GetLogger("SoltaTix");
+        static ILog logger = LogManager.GetLogger("SoltaTix");
 
         public static bool applyWriteAccessForEveryoneinHklm(string key)
         {
