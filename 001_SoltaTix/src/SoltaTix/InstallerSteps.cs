@@ -170,7 +170,7 @@ namespace SoltaTix
                 if (currentStep == InstallStep.DownloadInProgress && sfxArchive_DownloadedPercentage <= 100)
                 {
                     CurrentProgressPercentage = currentStepMinPercentage + 
-                        ((int)sfxArchive_DownloadedPercentage * (currentStepMaxPercentage - currentStepMinPercentage)) / 100;
+                        (sfxArchive_DownloadedPercentage * (currentStepMaxPercentage - currentStepMinPercentage)) / 100;
 
                     CurrentStepAdditionalInfo = string.Format("{0}%", sfxArchive_DownloadedPercentage);
                     increaseTransparently = false;
@@ -186,7 +186,7 @@ namespace SoltaTix
             return true;
         }
 
-        public async System.Threading.Tasks.Task downloadArchive(string url, string filePath, CancellationToken token)
+        public async Task downloadArchive(string url, string filePath, CancellationToken token)
         {
             try
             {
@@ -197,7 +197,7 @@ namespace SoltaTix
                     {
                         using (HttpResponseMessage response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                         {
-                            long totalSize = response.Content.Headers.ContentLength ?? (-1);
+                            long totalSize = response.Content.Headers.ContentLength ?? -1;
 
                             using (Stream stream = await response.Content.ReadAsStreamAsync())
                             {
@@ -397,10 +397,10 @@ namespace SoltaTix
                 case InstallStep.VCRedistInProgress:
                 case InstallStep.MSIInProgress:                
                     {
-                        bool isKilled = false;
-                        if (iceApp.isProcessThreadStepFinished(step, ref isKilled))
+                        bool succeeded = false;
+                        if (iceApp.isProcessThreadStepFinished(step, ref succeeded))
                         {
-                            if (isKilled) exitReason = ExitReason.Success;
+                            if (succeeded) exitReason = ExitReason.Success;
                             else exitReason = (step == InstallStep.MSIInProgress ? ExitReason.CannotStartMSIInstaller : ExitReason.UnknownFailure);
                                 
                             return true;
@@ -558,7 +558,7 @@ namespace SoltaTix
             string batFilePath = Path.Combine(iceApp.getInstallDir(), "post_msi.bat");
             if (File.Exists(batFilePath))
             {
-                Process process = new System.Diagnostics.Process();
+                Process process = new Process();
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.FileName = batFilePath;
@@ -604,7 +604,7 @@ namespace SoltaTix
 
                 try
                 {
-                    System.IO.Directory.Delete(extractSFXDir, true); 
+                    Directory.Delete(extractSFXDir, true); 
                 }
                 catch (Exception e)
                 {
@@ -634,30 +634,30 @@ namespace SoltaTix
                             // Wait for a client to connect
                             pipeServer.WaitForConnection();
 
-                            using (StreamReader m_sr = new StreamReader(pipeServer))
+                            using (StreamReader reader = new StreamReader(pipeServer))
                             {
-                                string temp;
+                                string line;
 
                                 // We read all lines until we find "READY"
                                 while (true)
                                 {
-                                    temp = m_sr.ReadLine();
-                                    if (temp == null)
+                                    line = reader.ReadLine();
+                                    if (line == null)
                                     {
                                         //no data
                                         logger.Info("Tormera closed the pipe, will close myself.");
                                         break;
                                     }
-                                    else if (temp == "READY")
+                                    else if (line == "READY")
                                     {
                                         logger.Info("Tormera said it is READY, will close myself.");
                                         break;
                                     }
                                     else
                                     {
-                                        if (!string.IsNullOrWhiteSpace(temp))
+                                        if (!string.IsNullOrWhiteSpace(line))
                                         {
-                                            CurrentStepInfo = temp;
+                                            CurrentStepInfo = line;
                                         }
                                     }
                                 }

@@ -134,7 +134,7 @@ namespace SoltaTix
                     break;
             }
 
-            DefaultInstallFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86), getDefaultInstallationFolder(viewId, productGeneration));
+            DefaultInstallFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), getDefaultInstallationFolder(viewId, productGeneration));
         }
 
         private static string getDefaultInstallationFolder(TormeraViewType viewId, string productGeneration)

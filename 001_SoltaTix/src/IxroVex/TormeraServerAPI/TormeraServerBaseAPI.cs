@@ -94,15 +94,15 @@ namespace IxroVex.TormeraServerAPI
                         {
                             // The response is disposed together with this block, so the error body
                             // can only be read here and not later from ServerError.Exception.
-                            using (WebResponse webResponse = (WebResponse)webException.Response as HttpWebResponse)
+                            using (HttpWebResponse webResponse = webException.Response as HttpWebResponse)
                             {
                                 // Defaults to 500 when no HTTP status could be read, so
                                 // requestErrorNeedsRediscovery treats the failure as a server-side
                                 // one (500 is below BadGateway, so this alone does not trigger
                                 // rediscovery).
-                                serverError.HttpStatusCode = ((HttpWebResponse)webResponse)?.StatusCode ?? HttpStatusCode.InternalServerError;
+                                serverError.HttpStatusCode = webResponse?.StatusCode ?? HttpStatusCode.InternalServerError;
 
-                                using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), System.Text.Encoding.UTF8))
+                                using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
                                 {
                                     string jsonString = streamReader.ReadToEnd();
 
@@ -448,7 +448,7 @@ namespace IxroVex.TormeraServerAPI
         protected static TormeraServerBaseAPI GET(string functionality, string baseUrl, string navigationUrl, NameValueCollection queryParams)
         {
 
-            TormeraServerBaseAPI.RequestData requestData = new TormeraServerBaseAPI.RequestData();
+            RequestData requestData = new RequestData();
             requestData.Functionality = functionality;
             requestData.BasePath = baseUrl;
             requestData.NavigationUrl = navigationUrl;
@@ -494,7 +494,7 @@ namespace IxroVex.TormeraServerAPI
                 postParams = new Dictionary<string, object>();
             }
 
-            TormeraServerBaseAPI.RequestData requestData = new TormeraServerBaseAPI.RequestData();
+            RequestData requestData = new RequestData();
             requestData.Functionality = functionality;
             requestData.BasePath = url;
             requestData.NavigationUrl = String.Empty;
@@ -506,7 +506,7 @@ namespace IxroVex.TormeraServerAPI
 
         protected static TormeraServerBaseAPI POSTText(string functionality, string url, string postText, bool gzip)
         {
-            TormeraServerBaseAPI.RequestData requestData = new TormeraServerBaseAPI.RequestData();
+            RequestData requestData = new RequestData();
             requestData.Functionality = functionality;
             requestData.BasePath = url;
             requestData.NavigationUrl = String.Empty;
@@ -556,7 +556,7 @@ namespace IxroVex.TormeraServerAPI
             }
             catch (NoSessionAvailableException)
             {
-                logger.ErrorFormat("Skipped request because no session is available: " + this?.ToString());
+                logger.ErrorFormat("Skipped request because no session is available: " + ToString());
             }
         }
 
@@ -695,7 +695,7 @@ namespace IxroVex.TormeraServerAPI
                         using (WebResponse webResponse = request.GetResponse())
                         {
                             DateTime now = DateTime.UtcNow;
-                            using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), System.Text.Encoding.UTF8))
+                            using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
                             {
                                 var jsonString = streamReader.ReadToEnd();
 
@@ -753,7 +753,7 @@ namespace IxroVex.TormeraServerAPI
             }
             catch (NoSessionAvailableException)
             {
-                logger.ErrorFormat("Skipped request because no session is available: " + this?.ToString());
+                logger.ErrorFormat("Skipped request because no session is available: " + ToString());
             }
         }
 
@@ -866,7 +866,7 @@ namespace IxroVex.TormeraServerAPI
                 using (WebResponse webResponse = await request.GetResponseAsync())
                 {
                     DateTime now = DateTime.UtcNow;
-                    using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), System.Text.Encoding.UTF8))
+                    using (StreamReader streamReader = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8))
                     {
                         var jsonString = streamReader.ReadToEnd();
 
