@@ -389,9 +389,9 @@ namespace brataza.EllemexConfiguration
                         }
 
                         //use subkey defined in ellemex_families.xml, Ellemex Vision will be changed after installed, so replace it
-                        if (subKey == "Ellemex Vision")
+                        if (subKey == Constants.ellemexVision)
                         {
-                            subKey = "Ellemex Video";
+                            subKey = Constants.ellemexVideo;
                         }
                         return new Tuple<string, string>(app.id, subKey);
                     });
@@ -468,12 +468,12 @@ namespace brataza.EllemexConfiguration
                     IEnumerable<string> listForAll = GetSharedPropertyFromEllemexConfig(ProductLine, RegisterProperties.RegistrySharedForAll);
                     if (listForAll.Count() > 0 && regKeys.Count() > 1)
                     {
-                        string str1 = listForAll.ElementAt(0);
-                        string str2 = regKeys.ElementAt(1);
+                        string hkcuKey = listForAll.ElementAt(0);
+                        string hklmKey = regKeys.ElementAt(1);
 
                         regKeys.Clear();
-                        regKeys.Add(str1);
-                        regKeys.Add(str2);
+                        regKeys.Add(hkcuKey);
+                        regKeys.Add(hklmKey);
                     }
                 }
 
@@ -634,9 +634,9 @@ namespace brataza.EllemexConfiguration
                 }
 
                 NEROGENERATIONPRODUCTLINEAPPLICATION app
-                    = productLine.APPLICATION.FirstOrDefault((app1) =>
+                    = productLine.APPLICATION.FirstOrDefault((candidate) =>
                     {
-                        return int.Parse(app1.id) == (int)appId;
+                        return int.Parse(candidate.id) == (int)appId;
                     });
 
                 if (app == null)

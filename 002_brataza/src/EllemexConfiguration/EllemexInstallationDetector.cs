@@ -31,8 +31,7 @@ namespace brataza.EllemexConfiguration
             foreach (var genPair in allProducts)
             {
                 var genId = 0;
-                var ret = int.TryParse(genPair.Key, out genId);
-                if (!ret || genId < lowerBorder || genId >= upperBorder)
+                if (!int.TryParse(genPair.Key, out genId) || genId < lowerBorder || genId >= upperBorder)
                 {
                     continue;
                 }

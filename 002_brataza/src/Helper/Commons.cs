@@ -88,8 +88,7 @@ namespace brataza.Helper
 
         public static string EncodeAppName(string appName, string remoteAddress)
         {
-            string encodedAppname = string.Format("{0}/{1}", Uri.EscapeDataString(appName), Uri.EscapeDataString(remoteAddress));
-            return encodedAppname;
+            return string.Format("{0}/{1}", Uri.EscapeDataString(appName), Uri.EscapeDataString(remoteAddress));
         }
 
         public static string DecodeAppName(string encodedAppName)

@@ -51,8 +51,8 @@ namespace brataza.Helper
         /// Turns an install key path into its sibling installer key: every "Installation" in the
         /// path is replaced by "Installer", and "Applications" is then appended.
         /// </summary>
-        private const string reg1Key = "Installation";
-        private const string reg2Key = "Installer";
+        private const string installationKey = "Installation";
+        private const string installerKey = "Installer";
         private const string regAppKey = "Applications";
         private const string regPNKey = "ProductName";
         private const string regPVKey = "ProductVersion";
@@ -62,13 +62,13 @@ namespace brataza.Helper
         /// Built once from the pattern constants below; constants are compile-time values, so they
         /// are already set when these static fields initialise.
         /// </summary>
-        private static readonly System.Text.RegularExpressions.Regex regUnformal1
-            = new System.Text.RegularExpressions.Regex(unformalPattern1);
-        private static readonly System.Text.RegularExpressions.Regex regUnformal2
-                    = new System.Text.RegularExpressions.Regex(unformalPattern2);
+        private static readonly System.Text.RegularExpressions.Regex editionNameRegex
+            = new System.Text.RegularExpressions.Regex(editionNamePattern);
+        private static readonly System.Text.RegularExpressions.Regex bareNameRegex
+                    = new System.Text.RegularExpressions.Regex(bareNamePattern);
 
-        private const string unformalPattern1 = @"^Ellemex ([0-9]+) (Standard|Platinum|Trial|Classic)";
-        private const string unformalPattern2 = @"^Ellemex ([0-9]+)$";
+        private const string editionNamePattern = @"^Ellemex ([0-9]+) (Standard|Platinum|Trial|Classic)";
+        private const string bareNamePattern = @"^Ellemex ([0-9]+)$";
 
         /// <summary>
         /// Not anchored and case-sensitive: the name must contain lowercase letters, a space,
@@ -77,8 +77,8 @@ namespace brataza.Helper
         private const string productPattern = @"([a-z]+) ([0-9]+) ([a-z]*)";
         private const int ellemex11GroupId = 1024;
 
-        private const string duplicateManagerName = "Ellemex DuplicateManager";
-        private const string nccName = "Ellemex ControlCenter";
+        private const string duplicateManagerName = Constants.ellemexDuplicationManager;
+        private const string nccName = Constants.ellemexControlCenter;
 
         /// <summary>
         /// Returns null when nothing is found for the group. The ControlCenter entry from group
@@ -108,13 +108,13 @@ namespace brataza.Helper
                     // Takes the last folder of SubFolder, so "Apps\Ellemex Vision" gives "Ellemex
                     // Vision", which is then reported as "Ellemex Video". A trailing backslash
                     // would give an empty name.
-                    String str = app.SubFolder.Split('\\').Last();
-                    if (str == "Ellemex Vision") //NKHP4800-829 patch for Ellemex Vision for 8/9/10
+                    String appName = app.SubFolder.Split('\\').Last();
+                    if (appName == Constants.ellemexVision) //NKHP4800-829 patch for Ellemex Vision for 8/9/10
                     {
-                        str = "Ellemex Video";
+                        appName = Constants.ellemexVideo;
                     }
                     
-                    return str;
+                    return appName;
                 }).ToArray();
         }
 
@@ -125,24 +125,24 @@ namespace brataza.Helper
         /// </summary>
         public static ICollection<string> GetAllApplicationNameVersionsByProductName(string productName)
         {
-            ICollection<string> str = null;
+            ICollection<string> appNames = null;
             string generationId = getGenerationIdFromProductName(productName);
             if (!string.IsNullOrEmpty(generationId))
             {
-                str = EllemexConfigAccessor.Instance.GetProductByGenerationId(generationId).Apps
+                appNames = EllemexConfigAccessor.Instance.GetProductByGenerationId(generationId).Apps
                 .Select(app =>
                 {
-                    String str_ = app.SubFolder.Split('\\').Last();
-                    if (str_ == "Ellemex Vision") //NKHP4800-829 patch for Ellemex Vision for 8/9/10
+                    String appName = app.SubFolder.Split('\\').Last();
+                    if (appName == Constants.ellemexVision) //NKHP4800-829 patch for Ellemex Vision for 8/9/10
                     {
-                        str_ = "Ellemex Video";
+                        appName = Constants.ellemexVideo;
                     }
 
-                    return str_;
+                    return appName;
                 }).ToArray();
             }
             
-            return str;
+            return appNames;
         }
 
         /// <summary>
@@ -157,14 +157,14 @@ namespace brataza.Helper
             {
                 return null;
             }
-            var match = regUnformal1.Match(productName);
+            var match = editionNameRegex.Match(productName);
             if (match.Success)
             {
                 formatedProductName =productName;
             }
             else
             {
-                match = regUnformal2.Match(productName);
+                match = bareNameRegex.Match(productName);
                 if (match.Success)
                 {
                     formatedProductName = string.Format("Ellemex {0} {1}", "Standard", match.Groups[1].ToString());
@@ -278,7 +278,7 @@ namespace brataza.Helper
                 {
                     // Example: a configured key "Software\X\Installation" is read as
                     // "Software\X\Installer\Applications".
-                    var allApps = GetApplicationNameVersionsFromRegistry(Path.Combine(product.InstallionRegistryHKLM.Replace(reg1Key, reg2Key), regAppKey));
+                    var allApps = GetApplicationNameVersionsFromRegistry(Path.Combine(product.InstallionRegistryHKLM.Replace(installationKey, installerKey), regAppKey));
                     if (!Commons.IsNullorEmptyT(allApps))
                     {
                         // filter out uninstalled keys
@@ -403,7 +403,7 @@ namespace brataza.Helper
                                             //ELLEMEX-46278 Ellemex Start's folder contains Ellemex Common's files (but not version info), 
                                             if (fName.Value == "Ellemex Common")
                                             {
-                                                appName = "Ellemex Start";
+                                                appName = Constants.ellemexLauncherNewName;
                                                 appid = "213";
                                             }
 
@@ -445,7 +445,7 @@ namespace brataza.Helper
             {
                 if (!Commons.IsNullOrWhiteSpace(product.InstallionRegistryHKLM))
                 {
-                    var allApps = GetApplicationNameVersionsFromRegistry(Path.Combine(product.InstallionRegistryHKLM.Replace(reg1Key, reg2Key), regAppKey));
+                    var allApps = GetApplicationNameVersionsFromRegistry(Path.Combine(product.InstallionRegistryHKLM.Replace(installationKey, installerKey), regAppKey));
                     if (!Commons.IsNullorEmptyT(allApps))
                     {
                         // filter out uninstalled keys

@@ -27,15 +27,15 @@ namespace brataza.Helper
             string pageUriString=null;
             if (error.ErrorType == ErrorType.HttpError)
             {
-                pageUriString = "pack://application:,,,/NoInternetHttpErrorPage.xaml";
+                pageUriString = Constants.httpErrorPageFullUri;
             }
             else
             {
-                pageUriString = "pack://application:,,,/NoInternetWindowsSystemErrorPage.xaml";
+                pageUriString = Constants.systemErrorPageFullUri;
             }
 
             var errorStr = UriParametersGen.ToString(error);
-            pageUriString = string.Format("{0}?{1}={2}",pageUriString, "parameters" ,Uri.EscapeDataString(errorStr) );
+            pageUriString = string.Format("{0}?{1}={2}",pageUriString, Constants.paramsQueryKey ,Uri.EscapeDataString(errorStr) );
             
 
 

@@ -29,13 +29,13 @@ namespace brataza.Helper
         #region IPropertyStorage
         public object Get(string key)
         {
-            object obj;
+            object value;
             lock (this)
             {
-                _storageData.TryGetValue(key, out obj);
+                _storageData.TryGetValue(key, out value);
             }
 
-            return obj;
+            return value;
         }
 
         public void Store(string key, object value)

@@ -15,11 +15,11 @@ namespace brataza.Helper
         public const string attachmentKey = "Attachment";
         private const string go2pageUrlTempage = "http://localhost:{0}/Go?page={1}";
 
-        public static async Task NotifySibling(LaunchMode mode1, LaunchSettings settings)
+        public static async Task NotifySibling(LaunchMode mode, LaunchSettings settings)
         {
             foreach (var port in Constants.listenPorts)
             {
-                var succeeded = await SendNotification(GenerateNotifyUrl(mode1, settings, port));
+                var succeeded = await SendNotification(GenerateNotifyUrl(mode, settings, port));
                 if (succeeded)
                 {
                     break;
@@ -27,10 +27,10 @@ namespace brataza.Helper
             }
         }
 
-        private static string GenerateNotifyUrl(LaunchMode mode1, LaunchSettings settings, int port)
+        private static string GenerateNotifyUrl(LaunchMode mode, LaunchSettings settings, int port)
         {
             string uri = null;
-            if (mode1 == LaunchMode.reportIssue)
+            if (mode == LaunchMode.reportIssue)
             {
                 uri = string.Format(go2pageUrlTempage, port, ReportIssuePage);
                 if (!settings.IsCheckUpdateWhenReportIssue)
@@ -42,7 +42,7 @@ namespace brataza.Helper
                     uri += "&" + WindowKey + "=" + Uri.EscapeDataString(settings.Window);
                 }
             }
-            else if (mode1 == LaunchMode.feedback)
+            else if (mode == LaunchMode.feedback)
             {
                 uri = string.Format(go2pageUrlTempage, port, FeedbackPage);
                 if (!string.IsNullOrWhiteSpace(settings.Application))
@@ -86,7 +86,7 @@ namespace brataza.Helper
                 }
                 catch (Exception e)
                 {
-                    Logger.Log(string.Format("Can not post go from ellemex guide server"), "general");
+                    Logger.Log("Can not post go from ellemex guide server", "general");
                     Logger.Log(e.ToString(), "general");
                     return false;
                 }

@@ -87,7 +87,7 @@ namespace brataza.Helper
             //add if-modified-Modified
             if (cf != null && !isForce)
             {
-                var lastModifiedTime = new DateTimeOffset(cf.LastModifiedTime, TimeSpan.FromSeconds(0));
+                var lastModifiedTime = new DateTimeOffset(cf.LastModifiedTime, TimeSpan.Zero);
                 if (lastModifiedTime != DateTimeOffset.MinValue)
                 {
                     message.Headers.IfModifiedSince = lastModifiedTime;
@@ -176,19 +176,19 @@ namespace brataza.Helper
                 {
                     var filePath = Path.Combine(cacheFolderPath, f);
                     var fileName = Path.GetFileNameWithoutExtension(filePath);
-                    var dotIndex = fileName.LastIndexOf('_');
+                    var hashSeparatorIndex = fileName.LastIndexOf('_');
                     var saved = false;
-                    if (dotIndex >= (3) && dotIndex < fileName.Length - 2)
+                    if (hashSeparatorIndex >= 3 && hashSeparatorIndex < fileName.Length - 2)
                     {
-                        var hashString = fileName.Substring(dotIndex + 1);
+                        var hashString = fileName.Substring(hashSeparatorIndex + 1);
                         int uriHash;
                         if (int.TryParse(hashString, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uriHash))
                         {
-                            var dotIndex1 = fileName.LastIndexOf('_', dotIndex - 1);
+                            var timeSeparatorIndex = fileName.LastIndexOf('_', hashSeparatorIndex - 1);
                             long lastModifiedTime;
-                            if (dotIndex1 >= (1) && long.TryParse(fileName.Substring(dotIndex1 + 1, dotIndex - dotIndex1 - 1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out lastModifiedTime))
+                            if (timeSeparatorIndex >= 1 && long.TryParse(fileName.Substring(timeSeparatorIndex + 1, hashSeparatorIndex - timeSeparatorIndex - 1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out lastModifiedTime))
                             {
-                                string name = fileName.Substring(0, dotIndex1);
+                                string name = fileName.Substring(0, timeSeparatorIndex);
                                 var cacheFile = cacheFiles.FirstOrDefault(cf => cf.FileName == name && cf.UriHash == uriHash);
                                 if (cacheFile != null)
                                 {

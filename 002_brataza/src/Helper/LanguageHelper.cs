@@ -94,8 +94,7 @@ namespace brataza.Helper
                 var attributes = field.GetCustomAttributes(typeof(LanguageTagAttribute), false);
                 if (attributes != null && attributes.Length > 0)
                 {
-                    var attr = attributes[0] as LanguageTagAttribute;
-                    tags.Add(attr);
+                    tags.Add(attributes[0] as LanguageTagAttribute);
                 }
             }
 

@@ -46,14 +46,14 @@ namespace brataza.Helper
 
         public static void Init()
         {
-            var obj = LocalStorageManager.Instance.LocalPropertyStorage.Get(Logger.logLvKey);
-            if (obj != null)
+            var storedLevel = LocalStorageManager.Instance.LocalPropertyStorage.Get(Logger.logLvKey);
+            if (storedLevel != null)
             {
                 try
                 {
                     // The stored object must be a boxed int. Any other type makes this cast throw,
                     // which is caught and leaves the level at its current value.
-                    var lv = (int)obj;
+                    var lv = (int)storedLevel;
                     // A saved number outside 0 to 4 turns logging off entirely; for example, a
                     // saved 7 sets none.
                     if (lv >= (int)LogLevel.tedius && lv <= (int)LogLevel.error)
@@ -105,18 +105,18 @@ namespace brataza.Helper
         /// </summary>
         private static StreamWriter CreateLogWriter(string logName)
         {            
-            StreamWriter w = null;
+            StreamWriter logWriter = null;
 
             string path = Path.Combine(LocalStorageManager.Instance.LocalStoragePath, logFile);
             try
             {
                 if (!File.Exists(path))
                 {
-                    w = new StreamWriter(new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.Read));
+                    logWriter = new StreamWriter(new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.Read));
                 }
                 else
                 {
-                    w = new StreamWriter(new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.Read));
+                    logWriter = new StreamWriter(new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.Read));
                 }
             }
             catch (Exception e)
@@ -124,7 +124,7 @@ namespace brataza.Helper
                 DefaultOutput("can not create log file " + e.ToString());
             }
 
-            return w;
+            return logWriter;
         }
 
         public static void DefaultOutput(string s)

@@ -200,8 +200,8 @@ namespace brataza.Helper
                 // the result of the name check.
                 for (int i = 0; i < ModuleList.Modules.GetLength(0); i++)
                 {
-                    var arr = ModuleList.Modules.GetValue(i, 0) as string;
-                    if (assembly.Name.Equals(arr, StringComparison.OrdinalIgnoreCase))
+                    var listedName = ModuleList.Modules.GetValue(i, 0) as string;
+                    if (assembly.Name.Equals(listedName, StringComparison.OrdinalIgnoreCase))
                     {
                         var curVersion = ModuleList.Modules.GetValue(i, 1) as string;
                         var ver = FileVersionInfo.GetVersionInfo(assemblyPath);

@@ -43,8 +43,8 @@ namespace brataza.Helper
                         }
                         else
                         {
-                            var valse = items[1].Split(",".ToArray(), StringSplitOptions.RemoveEmptyEntries);
-                            prop.SetValue(obj, valse.ToList());
+                            var values = items[1].Split(",".ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                            prop.SetValue(obj, values.ToList());
                         }
                     }
                     else
