@@ -66,14 +66,14 @@ namespace brataza
             OnlineConfigurationManager.Create();
             // The client id is generated once, stored and saved, so later runs report under the
             // same id.
-            var _cid = LocalStorageManager.Instance.LocalPropertyStorage.Get("GAClientId") as string;
+            var _cid = LocalStorageManager.Instance.LocalPropertyStorage.Get(Constants.GAClientIdPropertyKey) as string;
             if (string.IsNullOrEmpty(_cid))
             {
                 _cid = Guid.NewGuid().ToString();
-                LocalStorageManager.Instance.LocalPropertyStorage.Store("GAClientId", _cid);
+                LocalStorageManager.Instance.LocalPropertyStorage.Store(Constants.GAClientIdPropertyKey, _cid);
                 LocalStorageManager.Instance.LocalPropertyStorage.Save();
             }
-            GoogleAnalyticsHelper.Instance.Init("UA-00000000-0", "www.vendor.example", _cid, true);
+            GoogleAnalyticsHelper.Instance.Init("UA-00000000-0", Constants.TrackingDomain, _cid, true);
             HockeyAppManager.Instance.Init();
 
             base.OnStartup(e);
@@ -238,8 +238,7 @@ namespace brataza
                     }
                 });
             }
-            var pulse = GetAppTitle() + " " + GetAppVersion();
-            return pulse;
+            return GetAppTitle() + " " + GetAppVersion();
         }
 
         public static string GetAppTitle()

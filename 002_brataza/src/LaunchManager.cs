@@ -119,13 +119,13 @@ namespace brataza
             return settings;
         }
 
-        private static void _launchImplement(LaunchMode mode1, LaunchSettings settings)
+        private static void _launchImplement(LaunchMode mode, LaunchSettings settings)
         {
-            if (mode1 == LaunchMode.help)//need not to check single application instance
+            if (mode == LaunchMode.help)//need not to check single application instance
             {
                 PopHelp();
             }
-            else if (mode1 == LaunchMode.updateIEEmulator)//need not to check single application instance
+            else if (mode == LaunchMode.updateIEEmulator)//need not to check single application instance
             {
                 IEEmulatorUpdate.UpdateIEEmulatorVersion();
                 Application.Current.Shutdown();
@@ -134,14 +134,14 @@ namespace brataza
             {
                 // Other modes start only when SingleAppManager.CheckSingleInstance returns true;
                 // on false, nothing is created here.
-                if (SingleAppManager.CheckSingleInstance(mode1, settings))
+                if (SingleAppManager.CheckSingleInstance(mode, settings))
                 {
                     // Context mapping is built from the network source and the service is
                     // initialised before the main window is constructed with the chosen mode and
                     // settings.
                     ContextMappingManager.CreateContextMappingManager(ContextMappingSource.Network);
                     BrataZaService.Initialize();
-                    Application.Current.MainWindow = new MainWindow(mode1, settings);
+                    Application.Current.MainWindow = new MainWindow(mode, settings);
                     Application.Current.MainWindow.Show();
                 }
             }
@@ -165,7 +165,7 @@ Add -U if you do not want to check update before reporting issue
 BriveVan.exe -m Feedback [-w your_window_handler] -a application_name [-f attachment_file_path]
 5.Output help
 BriveVan.exe -h
-", "BriveVan");
+", Constants.appName);
             // Shutdown runs after the modal MessageBox returns, so the process ends once the user
             // closes the usage text.
             Application.Current.Shutdown();
@@ -174,19 +174,19 @@ BriveVan.exe -h
         {
             // Only the first occurrence of the key counts. A key given last yields null, and a
             // following switch is taken as the value: "-w -U" sets Window to "-U".
-            int modeValueIndex =  Array.IndexOf(args, key);
-            string r = null;
-            if (modeValueIndex != -1 && modeValueIndex < args.Length - 1)
+            int keyIndex =  Array.IndexOf(args, key);
+            string value = null;
+            if (keyIndex != -1 && keyIndex < args.Length - 1)
             {
-                r = args[modeValueIndex + 1];
+                value = args[keyIndex + 1];
             }
-            return r;
+            return value;
         }
 
         private static bool HasAgrument(string[] args, string key)
         {
-            int noCheckUpdateValueIndex = Array.IndexOf(args, key);
-            return !(noCheckUpdateValueIndex == -1);
+            int keyIndex = Array.IndexOf(args, key);
+            return !(keyIndex == -1);
         }
     }
 }

@@ -58,7 +58,6 @@ namespace brataza
         public MainWindow(LaunchMode launchMode, LaunchSettings settings)
         {
             Logger.Debug($"Constructing MainWindow(Mode={launchMode},Window={settings.Window}, IsCheckUpdate={settings.IsCheckUpdateWhenReportIssue})", "general");
-            var b = SystemParameters.Border;
             this.InitializeComponent();
 
             assistPage = new ContextAssistPage();
@@ -141,8 +140,7 @@ namespace brataza
                     Attachment = attachment,
                 };
                 startPage = new GetStartedPage(LaunchMode.feedback, settings);
-                bool keeep = true;
-                NavigationService.Navigate(startPage, keeep);
+                NavigationService.Navigate(startPage, true);
             }
             else
             {
@@ -159,8 +157,7 @@ namespace brataza
                     IsCheckUpdateWhenReportIssue = !isIgnoreUpdate
                 };
                 startPage = new GetStartedPage(LaunchMode.reportIssue, SettingsNeedOverride);
-                bool keep = true;
-                NavigationService.Navigate(startPage, keep);
+                NavigationService.Navigate(startPage, true);
             }
             else
             {
@@ -215,21 +212,21 @@ namespace brataza
         void BaseWindow_SourceInitialized(object sender, EventArgs e)
         {
             var helper = new System.Windows.Interop.WindowInteropHelper(baseWindow);
-            int extendStyle = (int)Helper.Win32APIs.GetWindowLong(helper.Handle, Helper.Win32APIs.GWL_EXSTYLE);
+            int extendStyle = Helper.Win32APIs.GetWindowLong(helper.Handle, Helper.Win32APIs.GWL_EXSTYLE);
             extendStyle = extendStyle | 128;
             Helper.Win32APIs.SetWindowLong(helper.Handle, Helper.Win32APIs.GWL_EXSTYLE, new IntPtr(extendStyle));
         }
 
         void MainWindow_LocationChanged(object sender, EventArgs e)
         {
-            baseWindow.Top = this.Top - 4;
-            baseWindow.Left = this.Left - 4;
+            baseWindow.Top = this.Top - windowMargin;
+            baseWindow.Left = this.Left - windowMargin;
         }
 
         void MainWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            baseWindow.Width = e.NewSize.Width + 8;
-            baseWindow.Height = e.NewSize.Height + 8;
+            baseWindow.Width = e.NewSize.Width + 2 * windowMargin;
+            baseWindow.Height = e.NewSize.Height + 2 * windowMargin;
         }
 
         void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -317,8 +314,7 @@ namespace brataza
                 startPage = new GetStartedPage(LaunchMode.normal, null);
             }
 
-            bool keep = true;
-            NavigationService.Navigate(startPage, keep);
+            NavigationService.Navigate(startPage, true);
         }
 
         internal void ShowUpdatePage()

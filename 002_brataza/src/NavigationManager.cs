@@ -29,10 +29,10 @@ namespace brataza
         {
             if (obj is NavigationTarget)
             {
-                NavigationTarget q = obj as NavigationTarget;
-                if (q != null)
+                NavigationTarget other = obj as NavigationTarget;
+                if (other != null)
                 {
-                    return Uri == q.Uri;
+                    return Uri == other.Uri;
                 }
                 else
                 {

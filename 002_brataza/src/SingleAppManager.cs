@@ -21,7 +21,7 @@ namespace brataza
 		/// Check single instance.
 		/// </summary>
 		/// <returns>true, if this is the only running instance of BriveVan.</returns>
-		public static bool CheckSingleInstance(LaunchMode mode1, LaunchSettings settings)
+		public static bool CheckSingleInstance(LaunchMode mode, LaunchSettings settings)
 		{
 			try
 			{
@@ -32,7 +32,7 @@ namespace brataza
 			{
 				ActiveApp().ContinueWith(task =>
 				{
-					Go2PageHelper.NotifySibling(mode1, settings).ContinueWith(t =>
+					Go2PageHelper.NotifySibling(mode, settings).ContinueWith(t =>
 					{
 						Application.Current.Shutdown();
 					}, TaskScheduler.FromCurrentSynchronizationContext());
@@ -82,7 +82,7 @@ namespace brataza
 				}
 				catch (Exception ex)
 				{
-					Logger.Log(string.Format("Can not get pulse from ellemex guide server"));
+					Logger.Log("Can not get pulse from ellemex guide server");
 					Logger.Log(ex.ToString());
 					return false;
 				}             

@@ -77,9 +77,7 @@ namespace brataza
         private IntPtr GetWindowHanlder(Window win)
         {
 
-            WindowInteropHelper wih = new WindowInteropHelper(win);
-
-            return wih.Handle;
+            return new WindowInteropHelper(win).Handle;
 
         }
 
@@ -130,13 +128,13 @@ namespace brataza
 
                 Point origin = transform.Transform(new Point(windowScreenInfo.WorkArea.Left, windowScreenInfo.WorkArea.Top));
 
-                Point corner = transform.Transform(new Point(windowScreenInfo.WorkArea.Right - windowScreenInfo.WorkArea.Left, 
+                Point size = transform.Transform(new Point(windowScreenInfo.WorkArea.Right - windowScreenInfo.WorkArea.Left, 
 
                     windowScreenInfo.WorkArea.Bottom - windowScreenInfo.WorkArea.Top));
 
                 return new Rect(origin.X, origin.Y, 
 
-                    corner.X, corner.Y);
+                    size.X, size.Y);
 
             }
 

@@ -111,7 +111,7 @@ namespace HttpServer
                     // sent, else the end of the connection.
                     try
                     {
-                        resp.StatusCode = 500;
+                        resp.StatusCode = (int)HttpStatusCode.InternalServerError;
                         resp.ContentLength64 = 0;
                         resp.OutputStream.Close();
                     }
@@ -124,7 +124,7 @@ namespace HttpServer
             }
             else
             {
-                resp.StatusCode = 404;
+                resp.StatusCode = (int)HttpStatusCode.NotFound;
                 resp.ContentLength64 = 0;
                 resp.OutputStream.Close();
             }
@@ -263,8 +263,7 @@ namespace HttpServer
                 listener.Prefixes.Add(uri);
                 listener.Start();
                 _listener = listener;
-                Task makeRequests = new Task(_GetRequestProc, TaskCreationOptions.LongRunning);
-                makeRequests.Start();
+                new Task(_GetRequestProc, TaskCreationOptions.LongRunning).Start();
                 return true;
             }
             catch (Exception e)// can not bind specified port

@@ -77,7 +77,7 @@ namespace brataza.Service
                 cookies = new CookieCollection();
                 cookies.Add(new Cookie(SessionId, ret.SessionId));
             }
-            return new HttpResponseData { Status = ret.IsSucceeded ? 200 : 403, Cookies = cookies };
+            return new HttpResponseData { Status = ret.IsSucceeded ? (int)HttpStatusCode.OK : (int)HttpStatusCode.Forbidden, Cookies = cookies };
         }
 
     }

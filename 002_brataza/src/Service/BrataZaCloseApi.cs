@@ -49,7 +49,7 @@ namespace brataza.Service
             }
 
             BrataZaService.ServiceResult ret = Service.Close((sessionCookie != null) ? sessionCookie.Value : sessionId);
-            return new HttpResponseData { Status = ret.IsSucceeded ? 200 : 403 };
+            return new HttpResponseData { Status = ret.IsSucceeded ? (int)HttpStatusCode.OK : (int)HttpStatusCode.Forbidden };
         }
     }
 }

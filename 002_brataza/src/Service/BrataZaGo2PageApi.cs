@@ -46,7 +46,7 @@ namespace brataza.Service
                 }
                 Service.Go2Page(page, paramList);
             }
-            return new HttpResponseData { Status = 200 };
+            return new HttpResponseData { Status = (int)HttpStatusCode.OK };
         }
     }
 }

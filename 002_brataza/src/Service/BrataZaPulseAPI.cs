@@ -44,7 +44,7 @@ namespace brataza.Service
             }
             return new HttpResponseData
             {
-                Status = 200,
+                Status = (int)HttpStatusCode.OK,
                 ContentLength = body.Length,
                 ContentType = txtMime,
                 Body = body

@@ -68,7 +68,7 @@ namespace brataza.Service
             string message = nameValues[messageKey];
             string error = nameValues[errorKey];
             BrataZaService.ServiceResult ret = Service.SendContext(context, message, error, (sessionCookie != null) ? sessionCookie.Value : sessionId);
-            return new HttpResponseData { Status = ret.IsSucceeded ? 200 : 403 };
+            return new HttpResponseData { Status = ret.IsSucceeded ? (int)HttpStatusCode.OK : (int)HttpStatusCode.Forbidden };
         }
     }
 }

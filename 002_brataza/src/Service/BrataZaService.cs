@@ -115,7 +115,7 @@ namespace brataza.Service
 
         public void Close()
         {
-            Logger.Debug(String.Format("Close"), tag);
+            Logger.Debug("Close", tag);
             sessionManager.CloseSession();
         }
 
