@@ -98,7 +98,7 @@ namespace brataza
             }
         }
 
-        public AssistContext CurrentAssistContent
+        public AssistContext CurrentAssistContext
         {
             get;
             private set;
@@ -137,7 +137,7 @@ namespace brataza
                 else
                 {
                     this.viewModel.IsLoadingContext = false;
-                    this.CreateContextItemsPage2();
+                    this.ShowContextItemsPageForNewContext();
 
                     this.UpdateContext(e.Path);
 
@@ -159,15 +159,15 @@ namespace brataza
                     }
 
                     IEnumerable<ContextItem> faqItems = from o in links
-                                                        where o.Type == "FAQ"
+                                                        where o.Type == Constants.faqLinkType
                                                         select new ContextItem { Title = o.Text, Href = o.Href };
 
                     IEnumerable<ContextItem> manualItems = from o in links
-                                                           where o.Type == "Manual"
+                                                           where o.Type == Constants.manualLinkType
                                                            select new ContextItem { Title = o.Text, Href = o.Href };
 
                     IEnumerable<ContextItem> tutorialItems = from o in links
-                                                             where o.Type == "Tutorial"
+                                                             where o.Type == Constants.tutorialLinkType
                                                              select new ContextItem { Title = o.Text, Href = o.Href };
 
                     IEnumerable<ContextItem> errorItems = null;
@@ -185,7 +185,7 @@ namespace brataza
 
         private void CreateCurrentAssistContext(NewContextAddedEventArg e)
         {
-            CurrentAssistContent = new AssistContext()
+            CurrentAssistContext = new AssistContext()
             {
                 Application = e.AppName,
                 Version = e.AppVersion,
@@ -197,16 +197,16 @@ namespace brataza
 
             if (e.Opertations != null && e.Opertations.Count > 0)
             {
-                CurrentAssistContent.ContextLevel1 = e.Opertations[0];
+                CurrentAssistContext.ContextLevel1 = e.Opertations[0];
                 if (e.Opertations.Count > 1)
                 {
-                    CurrentAssistContent.ContextLevel2 = e.Opertations[1];
+                    CurrentAssistContext.ContextLevel2 = e.Opertations[1];
                     if (e.Opertations.Count > 2)
                     {
-                        CurrentAssistContent.ContextLevel3 = e.Opertations[2];
+                        CurrentAssistContext.ContextLevel3 = e.Opertations[2];
                         if (e.Opertations.Count > 3)
                         {
-                            CurrentAssistContent.ContextLevel4 = e.Opertations[3];
+                            CurrentAssistContext.ContextLevel4 = e.Opertations[3];
                         }
                     }
                 }
@@ -229,9 +229,9 @@ namespace brataza
 
         private void CleanData()
         {
-            if (this.CurrentAssistContent != null)
+            if (this.CurrentAssistContext != null)
             {
-                this.CurrentAssistContent = null;
+                this.CurrentAssistContext = null;
                 this._contextPath = null;
                 this.viewModel.CleanData();
                 if (this.contextItemsPage != null)
@@ -274,7 +274,7 @@ namespace brataza
                 return;
             }
 
-            if (CurrentAssistContent == null)
+            if (CurrentAssistContext == null)
             {
                 Logger.Warn("AssistContext is not ready, can not start send feedback", tag);
                 return;
@@ -282,7 +282,7 @@ namespace brataza
 
             this.viewModel.IsProcessing = true;
 
-            Page feedbackPage = await ReportIssueHelper.CreateFeedbackPage(CurrentAssistContent, this);
+            Page feedbackPage = await ReportIssueHelper.CreateFeedbackPage(CurrentAssistContext, this);
             if(feedbackPage != null)
             {
                 innerFrame.Navigate(feedbackPage);
@@ -304,7 +304,7 @@ namespace brataza
                 return;
             }
 
-            if(CurrentAssistContent == null)
+            if(CurrentAssistContext == null)
             {
                 Logger.Warn("AssistContext is not ready, can not start report issue", tag);
                 return;
@@ -312,7 +312,7 @@ namespace brataza
 
             this.viewModel.IsProcessing = true;
 
-            Page reportIssuePage = await ReportIssueHelper.CreateReportIssuePageOnLiveGuide(CurrentAssistContent, this);
+            Page reportIssuePage = await ReportIssueHelper.CreateReportIssuePageOnLiveGuide(CurrentAssistContext, this);
             if (reportIssuePage != null)
             {
                 innerFrame.Navigate(reportIssuePage);
@@ -373,7 +373,7 @@ namespace brataza
             }
         }
 
-        private void CreateContextItemsPage2()
+        private void ShowContextItemsPageForNewContext()
         {
             if (this.contextItemsPage == null)
             {
@@ -401,7 +401,7 @@ namespace brataza
 
         private void ContextItemsPage_ContextItemSelected(object sender, ContextItemSelectedEventArgs e)
         {
-            string dest = string.Format("pack://application:,,,/WebBrowserPage.xaml?{0}={1}", "uri", Uri.EscapeDataString(e.SelectItem.Href));
+            string dest = string.Format(Constants.webBrowserPageUriTemplate, Constants.uriQueryKey, Uri.EscapeDataString(e.SelectItem.Href));
             innerFrame.Navigate(new Uri(dest));
 
             webPageTitle = e.SelectItem.Title;

@@ -27,7 +27,7 @@ namespace brataza
         private IEnumerable<string> contextPaths;
         private bool canGoBack;
         private string title;
-        private bool isPreparingReportIssue;
+        private bool isProcessing;
         private bool isBrowsing;
         private Uri webSource;
         private bool isSendFeedbackActived;
@@ -119,8 +119,8 @@ namespace brataza
 
         public bool IsProcessing
         {
-            get { return isPreparingReportIssue; }
-            set { isPreparingReportIssue = value; OnPropertyChanged("IsProcessing"); }
+            get { return isProcessing; }
+            set { isProcessing = value; OnPropertyChanged("IsProcessing"); }
         }
 
         public void SetContextPath(string path)

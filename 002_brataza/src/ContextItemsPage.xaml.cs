@@ -38,25 +38,25 @@ namespace brataza
         // align width to a multiple of 4
         private void StackPanel1_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.rect1.Width = (int)((int)(e.NewSize.Width) / 4) * 4;
+            this.rect1.Width = (int)e.NewSize.Width / 4 * 4;
         }
 
         // align width to a multiple of 4
         private void StackPanel2_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.rect2.Width = (int)((int)(e.NewSize.Width) / 4) * 4;
+            this.rect2.Width = (int)e.NewSize.Width / 4 * 4;
         }
 
         // align width to a multiple of 4
         private void StackPanel3_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.rect3.Width = (int)((int)(e.NewSize.Width) / 4) * 4;
+            this.rect3.Width = (int)e.NewSize.Width / 4 * 4;
         }
 
         // align width to a multiple of 4
         private void StackPanel4_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            this.rect4.Width = (int)((int)(e.NewSize.Width) / 4) * 4;
+            this.rect4.Width = (int)e.NewSize.Width / 4 * 4;
         }
        
         #endregion

@@ -56,7 +56,7 @@ namespace brataza.contextmapping
         /// are kept as they are; a null value would throw, but XmlSerializer calls these setters
         /// only when the attribute is present.
         /// </summary>
-        public static string SetValue(string value)
+        public static string PadValue(string value)
         {
             if (value.Length == 1)
                 value = "0" + value;
@@ -103,7 +103,7 @@ namespace brataza.contextmapping
         {
             get { return this.value; }
 
-            set { this.value = ContextApplication.SetValue(value); }
+            set { this.value = ContextApplication.PadValue(value); }
         }
         [XmlElement("Link")]
         public ContextLink[] Links
@@ -162,7 +162,7 @@ namespace brataza.contextmapping
         public string Value
         {
             get { return this.value; }
-            set { this.value = ContextApplication.SetValue(value); }
+            set { this.value = ContextApplication.PadValue(value); }
         }
         private ContextLink[] links;
 

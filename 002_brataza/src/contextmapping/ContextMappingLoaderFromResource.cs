@@ -75,13 +75,13 @@ namespace brataza.contextmapping
             return ca;
         }
 
-        private string _getResourceUri(string shareAppName, string shortLanguage)
+        private string _getResourceUri(string shortAppName, string shortLanguage)
         {
-            if (string.IsNullOrEmpty(shareAppName) || string.IsNullOrEmpty(shortLanguage))
+            if (string.IsNullOrEmpty(shortAppName) || string.IsNullOrEmpty(shortLanguage))
             {
                 return null;
             }
-            return string.Format(nameTemplate, shareAppName, shortLanguage);
+            return string.Format(nameTemplate, shortAppName, shortLanguage);
         }
     }
 }

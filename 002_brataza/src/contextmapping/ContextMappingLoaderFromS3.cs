@@ -113,10 +113,7 @@ namespace brataza.contextmapping
                 using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     var xmlReader = XmlReader.Create(stream, new XmlReaderSettings() { ConformanceLevel = ConformanceLevel.Document });
-                    var mapping = (new XmlSerializer(typeof(ContextApplication)) as XmlSerializer)
-                        .Deserialize(xmlReader) as ContextApplication;
-
-                    return mapping;
+                    return new XmlSerializer(typeof(ContextApplication)).Deserialize(xmlReader) as ContextApplication;
                 }
             }
             catch (Exception e)
