@@ -328,7 +328,7 @@ namespace brataza
         void Browser_Navigating(object sender, NavigatingCancelEventArgs e)
         {
             Logger.Debug("Browser_Navigating " + e.Uri.OriginalString + " Result:" + e.NavigationMode, tag);
-            if (!e.Uri.Host.Equals("ieframe.dll",StringComparison.OrdinalIgnoreCase))
+            if (!e.Uri.Host.Equals(Constants.ieInnerPageHost,StringComparison.OrdinalIgnoreCase))
             {
                 viewModel.GoIntoSelectedGetStartItemNoAction(e.Uri);
                 viewModel.IsLoading = true;
@@ -343,10 +343,10 @@ namespace brataza
                 var anchorelement = (HTMLAnchorElement)pEvtObj.srcElement;
                 if ((anchorelement != null) && (string.IsNullOrEmpty(anchorelement.href)))
                 {
-                    string str2 = anchorelement.outerHTML;
-                    if (!string.IsNullOrEmpty(str2))
+                    string outerHtml = anchorelement.outerHTML;
+                    if (!string.IsNullOrEmpty(outerHtml))
                     {
-                        string url = searchForDownloadLink(str2);
+                        string url = searchForDownloadLink(outerHtml);
                         if (url.Length > 0)
                         {
                             StartWebUri(url);
@@ -383,10 +383,10 @@ namespace brataza
                 var anchorelement = (HTMLAnchorElement)pEvtObj.srcElement;
                 if ((anchorelement != null) && (string.IsNullOrEmpty(anchorelement.href)))
                 {
-                    string str2 = anchorelement.outerHTML;
-                    if (!string.IsNullOrEmpty(str2))
+                    string outerHtml = anchorelement.outerHTML;
+                    if (!string.IsNullOrEmpty(outerHtml))
                     {
-                        string url = searchForDownloadLink(str2);
+                        string url = searchForDownloadLink(outerHtml);
                         if (url.Length > 0)
                         {
                             StartWebUri(url);
@@ -780,7 +780,7 @@ namespace brataza
         {
             if (isObsolete)
             {
-                viewModel.GoIntoSelectedGetStartItem("pack://application:,,,/ObsoleteBrowserPage.xaml");
+                viewModel.GoIntoSelectedGetStartItem(Constants.obsoleteBrowserPageFullUri);
             }
         }
 
@@ -788,8 +788,8 @@ namespace brataza
         {
             try
             {
-                Uri temp = new Uri(uri);
-                if (!String.IsNullOrEmpty(temp.Query) && temp.Query.Contains(target_blank))
+                Uri parsedUri = new Uri(uri);
+                if (!String.IsNullOrEmpty(parsedUri.Query) && parsedUri.Query.Contains(target_blank))
                 {
                     uri = RemoveTargetBlank(uri);
                     BrowserUri.Instance.Browse(uri);
@@ -892,17 +892,17 @@ namespace brataza
 
         private void PrintMenu_Clicked(object sender, RoutedEventArgs e)
         {
-            WebBrowser b = frameBrowser.Content as WebBrowser;
-            if (b == null || b.Document == null)
+            WebBrowser webBrowser = frameBrowser.Content as WebBrowser;
+            if (webBrowser == null || webBrowser.Document == null)
             {
                 return;
             }
 
             Logger.Debug("Start print", tag);
-            IHTMLDocument2 doc = b.Document as IHTMLDocument2;
+            IHTMLDocument2 doc = webBrowser.Document as IHTMLDocument2;
             if (doc != null && doc.readyState == docComplete)
             {
-                b.InvokeScript("eval","window.print()");
+                webBrowser.InvokeScript("eval","window.print()");
             }
             else if (doc != null)
             {
@@ -932,7 +932,7 @@ namespace brataza
 
                     HttpWebResponse response = ex.Response as HttpWebResponse;
                     error.ErrorCode = (int)response.StatusCode;
-                    pageUri = "pack://application:,,,/NoInternetHttpErrorPage.xaml";
+                    pageUri = Constants.httpErrorPageFullUri;
                 }
                 else if (ex.Status == WebExceptionStatus.SecureChannelFailure)
                 {
@@ -952,7 +952,7 @@ namespace brataza
             }
             if (pageUri == null)
             {
-                pageUri = "pack://application:,,,/NoInternetWindowsSystemErrorPage.xaml";
+                pageUri = Constants.systemErrorPageFullUri;
             }
             error.Description = e.Exception.Message;
 
@@ -970,7 +970,7 @@ namespace brataza
             error.ErrorType = ErrorType.ConnectError;
             error.ErrorCode = -1;
 
-            var pageUri = "pack://application:,,,/NoInternetWindowsSystemErrorPage.xaml";
+            var pageUri = Constants.systemErrorPageFullUri;
             error.Description = "Can not browser the page";
 
             string parametersString = UriParametersGen.ToString(error);
@@ -1046,8 +1046,8 @@ namespace brataza
 
         void InitLoadedFeedbackPage(object page)
         {
-            var frame = page as ReportIssue.FeedbackNoLiveGuidePage;
-            if (frame != null)
+            var feedbackPage = page as ReportIssue.FeedbackNoLiveGuidePage;
+            if (feedbackPage != null)
             {
                 var noProduct = "No Product";
 
@@ -1061,7 +1061,7 @@ namespace brataza
                         AttachmentPath = this.attachment
                     };
 
-                frame.Init4Loaded(context, GoBack);
+                feedbackPage.Init4Loaded(context, GoBack);
             }
         }
 

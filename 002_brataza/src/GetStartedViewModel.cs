@@ -847,7 +847,7 @@ namespace brataza
 
         private string GetAboutUri()
         {
-            return string.Format("pack://application:,,,/AboutPage.xaml");
+            return "pack://application:,,,/AboutPage.xaml";
         }
 
         public const string globalSearchUriTemplate = "https://guide.example/knowhow-search.php?languageCode={0}&content=";
@@ -862,12 +862,12 @@ namespace brataza
 
         public string GetReportIssueUri()
         {
-            return string.Format("pack://application:,,,/ReportIssue/ReportIssueNoLiveGuidePage.xaml");
+            return "pack://application:,,,/ReportIssue/ReportIssueNoLiveGuidePage.xaml";
         }
 
         private string GetFeedbackUri()
         {
-            return string.Format("pack://application:,,,/ReportIssue/FeedbackNoLiveGuidePage.xaml");
+            return "pack://application:,,,/ReportIssue/FeedbackNoLiveGuidePage.xaml";
         }
 
         /// <summary>
@@ -953,7 +953,7 @@ namespace brataza
             {
 
             };
-            string[] lanSubIds = new string[]
+            string[] manualsSubIds = new string[]
             {
               "nbr",
               "ne",
@@ -961,7 +961,7 @@ namespace brataza
               "nr",
               "nv"
             };
-            string[] lanSubIds1 = new string[]
+            string[] tutorialsSubIds = new string[]
             {
               "nbr",
               "ne",
@@ -992,8 +992,8 @@ namespace brataza
             {
                 subIds0, //Welcome
                 subIds1, //FAQ
-                lanSubIds, //Manuals
-                lanSubIds1, //Tutorials
+                manualsSubIds, //Manuals
+                tutorialsSubIds, //Tutorials
                 subIds4, //Glossary
                 subIds5, //Forum
                 subIds5, //Report issue
@@ -1060,7 +1060,7 @@ namespace brataza
             string tutorialLink = GetTutorialsPageName();
             string[] subUris0 = new string[] { };
             string[] subUris1 = new string[]{};
-            string[] lanSubUris3 = new string[]
+            string[] manualsSubUris = new string[]
             {
                 "/EllemexBurningROM/{0}/index.html",
                 "/EllemexExpress/{0}/index.html",
@@ -1068,7 +1068,7 @@ namespace brataza
                 "/EllemexRecode/{0}/index.html",
                 "/EllemexVideo/{0}/index.html"
             };
-            string[] lanSubUris31 = new string[]
+            string[] tutorialsSubUris = new string[]
             {
                 "/EllemexBurningROM/{0}/" + tutorialLink,
                 "/EllemexExpress/{0}/" + tutorialLink,
@@ -1085,8 +1085,8 @@ namespace brataza
             {
                 subUris0, //Welcome
                 subUris1, //FAQ
-                lanSubUris3, //Manuals
-                lanSubUris31, //Tutorials
+                manualsSubUris, //Manuals
+                tutorialsSubUris, //Tutorials
                 subUris4, //Glossary
                 subUris5, //Forum
                 subUris5, //Report issue
@@ -1155,15 +1155,15 @@ namespace brataza
         {
             var names = GetStartedNames();
             var ids = GetStartedIds();
-            var IconNames = GetStartedIconNames();
+            var iconNames = GetStartedIconNames();
             // Must be set before GetStartedUris, whose search address reads the cultureInfo field
             // rather than its parameter.
             cultureInfo = Localize.Instance.GetCurrentCultureInfo();
             var uris = GetStartedUris(cultureInfo);
             GetStartedItems = new List<GetStartedItem>();
-            var ids2 = GetStartedSubItemIds();
-            var names2 = GetStartedSubItemNames();
-            var uris2 = GetStartedSubItemUris();
+            var subItemIds = GetStartedSubItemIds();
+            var subItemNames = GetStartedSubItemNames();
+            var subItemUris = GetStartedSubItemUris();
             var unsupportedLanguages = GetStartedSubItemUnsupportedLanguages();
             var languagesMap = GetLanguagesMap();
 
@@ -1173,20 +1173,20 @@ namespace brataza
                 {
                     Id = ids[i],
                     Name = names[i],
-                    IconName = IconNames[i],
+                    IconName = iconNames[i],
                     Uri = uris[i]
                 };
                 GetStartedItems.Add(item);
                 List<GetStartedSubItem> subItems = new List<GetStartedSubItem>();
                 // The sub item count follows the names array; the ids and addresses at the same
                 // position are taken from their arrays by the same index.
-                for (int j = 0; j < names2[i].Length; j++)
+                for (int j = 0; j < subItemNames[i].Length; j++)
                 {
                     subItems.Add(new GetStartedSubItem()
                     {
-                        Id = ids2[i][j],
-                        Name = names2[i][j],
-                        Uri = uris2[i][j],
+                        Id = subItemIds[i][j],
+                        Name = subItemNames[i][j],
+                        Uri = subItemUris[i][j],
                         UnsupportedLanguages = unsupportedLanguages[i] !=null? unsupportedLanguages[i][j]: ""
                     });
                 }
@@ -1210,8 +1210,7 @@ namespace brataza
         {
             if (item.Icon == null && !string.IsNullOrEmpty(item.IconName))
             {
-                string iconUriString = item.IconName;
-                iconUriString = "Resources/Images/" + iconUriString;
+                string iconUriString = "Resources/Images/" + item.IconName;
                 item.Icon = new BitmapImage(new Uri(iconUriString, UriKind.Relative));
             }
         }
@@ -1319,8 +1318,7 @@ namespace brataza
                     // region next.
                     regName = LocalizeSupport.supportedLanguages[lanIndex + 1];
                 }
-                string s = regName.Substring(3).ToLower();
-                name += s;
+                name += regName.Substring(3).ToLower();
             }
             else if ( name == "zh")
             {
@@ -1424,8 +1422,7 @@ namespace brataza
                 {
                     regName = LocalizeSupport.supportedLanguages[lanIndex + 1];
                 }
-                string s = regName.Substring(3).ToLower();
-                name += s;
+                name += regName.Substring(3).ToLower();
             }
             else if  (name == "zh")
             {
@@ -1478,16 +1475,16 @@ namespace brataza
             if (name.StartsWith("zh") && name.Length > 2)
             {
                 string lanpart = name.Substring(0, 3);
-                string cs = string.Empty;
+                string regionCode = string.Empty;
                 if (name.Contains("Hans") || name.IndexOf("cn", StringComparison.CurrentCultureIgnoreCase) != -1)
                 {
-                    cs = "cn".ToUpper();
+                    regionCode = "cn".ToUpper();
                 }
                 else
                 {
-                    cs = "tw".ToUpper();
+                    regionCode = "tw".ToUpper();
                 }
-                name = lanpart + cs;
+                name = lanpart + regionCode;
             }
             else if (name.StartsWith("pt"))
             {
@@ -1691,9 +1688,9 @@ namespace brataza
 
         private void AddIgnoreLocalPageUris()
         {
-            knownUris.Add(new KeyValuePair<string, HashSet<string>>("NoInternetWindowsSystemErrorPage.xaml", null));
-            knownUris.Add(new KeyValuePair<string, HashSet<string>>("NoInternetHttpErrorPage.xaml", null));
-            knownUris.Add(new KeyValuePair<string, HashSet<string>>("ObsoleteBrowserPage.xaml", null));
+            knownUris.Add(new KeyValuePair<string, HashSet<string>>(Constants.systemErrorPageUri, null));
+            knownUris.Add(new KeyValuePair<string, HashSet<string>>(Constants.httpErrorPageUri, null));
+            knownUris.Add(new KeyValuePair<string, HashSet<string>>(Constants.obsoleteBrowserPageUri, null));
         }
 
         /// <summary>
@@ -1838,8 +1835,8 @@ namespace brataza
                 }
                 else
                 {
-                    Uri castUriSubItem = new Uri(item.Uri);
-                    if (castUriSubItem.Host != castUri.Host || castUri.Scheme != castUriSubItem.Scheme)
+                    Uri castUriItem = new Uri(item.Uri);
+                    if (castUriItem.Host != castUri.Host || castUri.Scheme != castUriItem.Scheme)
                     {
                         isLegal = false;
                     }
@@ -1891,8 +1888,8 @@ namespace brataza
             // "Glossary/" and the file name, and the trimmed second segment names the folder.
             if ((castManualUri.Host == castUri.Host) && castUri.Segments.Length > 2)
             {
-                string bareHostPart = castUri.Segments[1].Trim(splitor);
-                if (bareHostPart == "Glossary")
+                string folderName = castUri.Segments[1].Trim(splitor);
+                if (folderName == "Glossary")
                 {
                     SetGetStartItemInternal(GetStartedItems[4], null, uri, true, true);
                     return;
@@ -1913,7 +1910,7 @@ namespace brataza
                 // The folder name is matched exactly against the product list, for example the
                 // Recode folder gives index 3 and thus the fourth sub item. An unlisted folder
                 // keeps the first sub item.
-                int index = Array.IndexOf(ellemexProducts, bareHostPart);
+                int index = Array.IndexOf(ellemexProducts, folderName);
                 if (index != -1)
                 {
                     subName = startedItem.SubItems[index].Name;
@@ -1977,7 +1974,7 @@ namespace brataza
             {
                 Uri castUri = new Uri(uri);
                 
-                return uri.IndexOf(tutorials_pc, StringComparison.OrdinalIgnoreCase) != -1 || castUri.Host.StartsWith("www.youtube.com", StringComparison.OrdinalIgnoreCase);
+                return uri.IndexOf(tutorials_pc, StringComparison.OrdinalIgnoreCase) != -1 || castUri.Host.StartsWith(Constants.youtube, StringComparison.OrdinalIgnoreCase);
             }
             catch (UriFormatException)
             {

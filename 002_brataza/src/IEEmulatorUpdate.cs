@@ -19,7 +19,7 @@ namespace brataza
         /// Registry value name under both feature keys; it must equal the executable's file name
         /// for the setting to apply to this process.
         /// </summary>
-        const string knowhowplus = @"BriveVan.exe";
+        const string exeValueName = @"BriveVan.exe";
 
         public static bool IsIEEmulatorVerionSetted()
         {
@@ -57,11 +57,11 @@ namespace brataza
 
                 if (regKey != null)
                 {
-                    var currentValue = regKey.GetValue(knowhowplus);
+                    var currentValue = regKey.GetValue(exeValueName);
 
                     // Any stored value is overwritten with a DWORD, which is the kind
                     // DoGetIEEmulatorVersion can unbox to int.
-                    regKey.SetValue(knowhowplus, regVal, RegistryValueKind.DWord);
+                    regKey.SetValue(exeValueName, regVal, RegistryValueKind.DWord);
                     regKey.Close();
                 }
 
@@ -73,10 +73,10 @@ namespace brataza
 
                 if (regKey != null)
                 {
-                    var currentDpiAware = regKey.GetValue(knowhowplus);
+                    var currentDpiAware = regKey.GetValue(exeValueName);
 
                     // A value of 1 turns FEATURE_96DPI_PIXEL on for this executable.
-                    regKey.SetValue(knowhowplus, 1, RegistryValueKind.DWord);
+                    regKey.SetValue(exeValueName, 1, RegistryValueKind.DWord);
                     regKey.Close();
                 }
             }
@@ -115,7 +115,7 @@ namespace brataza
                 {
                     try
                     {
-                        var val = regKey.GetValue(knowhowplus);
+                        var val = regKey.GetValue(exeValueName);
 
                         if (val != null)
                         {
@@ -153,7 +153,7 @@ namespace brataza
             {
                 try
                 {
-                    var val = regKey.GetValue(knowhowplus);
+                    var val = regKey.GetValue(exeValueName);
 
                     if (val != null)
                     {
@@ -171,28 +171,28 @@ namespace brataza
 
         private static int GenerateIEEmulatorVersion()
         {
-            var ie9Default = 9000;
+            var emulationVersion = 9000;
             // The installed IE Version string decides the emulation value: for example "9.11.x"
             // gives 11000 and "9.10.x" gives 10000. Any other version, or a missing key or value,
             // keeps 9000.
             RegistryKey regIEKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer");
             if (regIEKey == null)
             {
-                return ie9Default;
+                return emulationVersion;
             }
             string regVersion = regIEKey.GetValue("Version") as string;
             if (regVersion != null)
             {
                 if (regVersion.StartsWith(@"9.11"))
                 {
-                    ie9Default = 11000;
+                    emulationVersion = 11000;
                 }
                 else if (regVersion.StartsWith(@"9.10"))
                 {
-                    ie9Default = 10000;
+                    emulationVersion = 10000;
                 }
             }
-            return ie9Default;
+            return emulationVersion;
         }
         #endregion
     }

@@ -37,7 +37,7 @@ namespace brataza
 				if (query == null)
 					return;
 				var nameValueCollection = System.Web.HttpUtility.ParseQueryString(query);
-				string parametersString = nameValueCollection.Get("parameters");
+				string parametersString = nameValueCollection.Get(Constants.paramsQueryKey);
 				if (parametersString != null)
 				{
 					List<KeyValuePair<string, string>> parameters = UriParametersGen.ParseFromString(parametersString);

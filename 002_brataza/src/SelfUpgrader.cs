@@ -13,7 +13,7 @@ namespace brataza
         {
             get
             {
-                return (0 < OnlineConfigurationManager.Instance.FeedbackIssueVersion ||
+                return (SelfUpgrader.CurrentFeedbackReportIssueVersion < OnlineConfigurationManager.Instance.FeedbackIssueVersion ||
                     SelfUpgrader.CurrentOnlineConfigVersion != OnlineConfigurationManager.Instance.Version);
             }
         }

@@ -47,14 +47,14 @@ namespace brataza
                 var query = GetQuery(uri);
                 if (query == null) return;
 
-                string targetUri = HttpUtility.ParseQueryString(query).Get("uri");
+                string targetUri = HttpUtility.ParseQueryString(query).Get(Constants.uriQueryKey);
                 if (!String.IsNullOrEmpty(targetUri))
                 {
                     if (Commons.IsResoucePageUri(uri))
                     {
                         // The target carries its own query, e.g. ...?parameters=..., whose value
                         // UriParametersGen turns into key/value pairs.
-                        var parameterLists = HttpUtility.ParseQueryString(GetQuery(new Uri(targetUri))).Get("parameters");
+                        var parameterLists = HttpUtility.ParseQueryString(GetQuery(new Uri(targetUri))).Get(Constants.paramsQueryKey);
                         var resource = App.GetResourceStream(new Uri(targetUri));
                         if (string.IsNullOrEmpty(parameterLists))
                         {
@@ -65,7 +65,7 @@ namespace brataza
                             using (var streamReader = new StreamReader(resource.Stream))
                             {
                                 var paramList = UriParametersGen.ParseFromString(parameterLists);
-                                var ori = new StringBuilder(streamReader.ReadToEnd());
+                                var pageHtml = new StringBuilder(streamReader.ReadToEnd());
                                 foreach (var paramPair in paramList)
                                 {
                                     // The doubled braces are format escapes, so key "name" yields
@@ -73,9 +73,9 @@ namespace brataza
                                     // of that token in the page is replaced by the value.
                                     var key = string.Format("{{Placeholder:{0}}}", paramPair.Key);
                                     var value = paramPair.Value;
-                                    ori.Replace(key, value);
+                                    pageHtml.Replace(key, value);
                                 }
-                                browser.NavigateToString(ori.ToString());
+                                browser.NavigateToString(pageHtml.ToString());
                             }
                         }
                     }
@@ -142,7 +142,7 @@ namespace brataza
                 browser.Visibility = Visibility.Hidden;
 
                 frame.Visibility = Visibility.Visible;
-                frame.Navigate(new Uri("pack://application:,,,/ObsoleteBrowserPage.xaml"));
+                frame.Navigate(new Uri(Constants.obsoleteBrowserPageFullUri));
             }
         }
 
@@ -170,8 +170,7 @@ namespace brataza
                 // The version is checked again after setting it, and the app restarts only when
                 // that check passes. A failed set therefore causes no restart loop, and the flag
                 // stays false.
-                bool isVersionSetted = IEEmulatorUpdate.IsIEEmulatorVerionSetted();
-                if (isVersionSetted)
+                if (IEEmulatorUpdate.IsIEEmulatorVerionSetted())
                 {
                     Process.Start(Forms.Application.ExecutablePath); // to start new instance of application
                     Application.Current.Shutdown(); //to kill current instance of application
