@@ -65,7 +65,7 @@ namespace brataza
 						Type AopType = Marshal.GetTypeFromCLSID(ClassID);
 						var AopUpdate = (global::AlleNex.interop.AutoUpdate)Activator.CreateInstance(AopType);
 
-						AopUpdate.SetClientContext((uint)1, (uint)11);
+						AopUpdate.SetClientContext(1, 11);
 
 						ulong lastCheckTime;
 						AopUpdate.GetLastCheckForUpdate(out lastCheckTime);
@@ -103,7 +103,7 @@ namespace brataza
 				Type AopType = Marshal.GetTypeFromCLSID(ClassID);
 				var AopUpdate = (global::AlleNex.interop.AutoUpdate)Activator.CreateInstance(AopType);
 
-				AopUpdate.SetClientContext((uint)1, (uint)11);
+				AopUpdate.SetClientContext(1, 11);
 
 				ulong lastCheckTime;
 				AopUpdate.GetLastCheckForUpdate(out lastCheckTime);

@@ -139,7 +139,6 @@ namespace brataza.Screenshot
                 {
                     return;
                 }
-                int num = 0;
                 System.Windows.Point p = screen.TranslatePoint(new System.Windows.Point(0, 0), can);
                 double x = p1.X - p.X;
 
@@ -149,11 +148,11 @@ namespace brataza.Screenshot
                 {
                     case RectPoint.Top:
                         {
-                            if (screen.Height - y < (double)num && screen.Height == num)
+                            if (screen.Height - y < 0 && screen.Height == 0)
                             {
                                 mpoint = RectPoint.Bottom;
                             }
-                            else if (screen.Height - y < (double)num)
+                            else if (screen.Height - y < 0)
                             {
                                 screen.SetHeight(0, true);
                             }
@@ -165,11 +164,11 @@ namespace brataza.Screenshot
                         }
                     case RectPoint.Right:
                         {
-                            if (x < (double)num && screen.Width == num)
+                            if (x < 0 && screen.Width == 0)
                             {
                                 mpoint = RectPoint.Left;
                             }
-                            else if (x < (double)num)
+                            else if (x < 0)
                             {
                                 screen.SetWidth(0);
                             }
@@ -181,11 +180,11 @@ namespace brataza.Screenshot
                         }
                     case RectPoint.Bottom:
                         {
-                            if (y < (double)num && screen.Height == num)
+                            if (y < 0 && screen.Height == 0)
                             {
                                 mpoint = RectPoint.Top;
                             }
-                            else if (y < (double)num)
+                            else if (y < 0)
                             {
                                 screen.SetHeight(0);
                             }
@@ -197,11 +196,11 @@ namespace brataza.Screenshot
                         }
                     case RectPoint.Left:
                         {
-                            if (screen.Width - x < (double)num && screen.Width == num)
+                            if (screen.Width - x < 0 && screen.Width == 0)
                             {
                                 mpoint = RectPoint.Right;
                             }
-                            else if (screen.Width - x < (double)num)
+                            else if (screen.Width - x < 0)
                             {
                                 screen.SetWidth(0, true);
                             }
@@ -213,12 +212,12 @@ namespace brataza.Screenshot
                         }
                     case RectPoint.LeftTop:
                         {
-                            if (screen.Width - x < (double)num && screen.Width == num)
+                            if (screen.Width - x < 0 && screen.Width == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Left;
                                 mpoint = mpoint | RectPoint.Right;
                             }
-                            else if (screen.Width - x < (double)num)
+                            else if (screen.Width - x < 0)
                             {
                                 screen.SetWidth(0, true);
                             }
@@ -226,12 +225,12 @@ namespace brataza.Screenshot
                             {
                                 screen.SetWidth(screen.Width - x, true);
                             }
-                            if (screen.Height - y < (double)num && screen.Height == num)
+                            if (screen.Height - y < 0 && screen.Height == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Top;
                                 mpoint = mpoint | RectPoint.Bottom;
                             }
-                            else if (screen.Height - y < (double)num)
+                            else if (screen.Height - y < 0)
                             {
                                 screen.SetHeight(0, true);
                             }
@@ -243,12 +242,12 @@ namespace brataza.Screenshot
                         }
                     case RectPoint.LeftBottom:
                         {
-                            if (screen.Width - x < (double)num && screen.Width == num)
+                            if (screen.Width - x < 0 && screen.Width == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Left;
                                 mpoint = mpoint | RectPoint.Right;
                             }
-                            else if (screen.Width - x < (double)num)
+                            else if (screen.Width - x < 0)
                             {
                                 screen.SetWidth(0, true);
                             }
@@ -256,12 +255,12 @@ namespace brataza.Screenshot
                             {
                                 screen.SetWidth(screen.Width - x, true);
                             }
-                            if (y < (double)num && screen.Height == num)
+                            if (y < 0 && screen.Height == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Bottom;
                                 mpoint = mpoint | RectPoint.Top;
                             }
-                            else if (y < (double)num)
+                            else if (y < 0)
                             {
                                 screen.SetHeight(0);
                             }
@@ -273,12 +272,12 @@ namespace brataza.Screenshot
                         }
                     case RectPoint.RightTop:
                         {
-                            if (x < (double)num && screen.Width == num)
+                            if (x < 0 && screen.Width == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Right;
                                 mpoint = mpoint | RectPoint.Left;
                             }
-                            else if (x < (double)num)
+                            else if (x < 0)
                             {
                                 screen.SetWidth(0);
                             }
@@ -286,12 +285,12 @@ namespace brataza.Screenshot
                             {
                                 screen.SetWidth(x);
                             }
-                            if (screen.Height - y < (double)num && screen.Height == num)
+                            if (screen.Height - y < 0 && screen.Height == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Top;
                                 mpoint = mpoint | RectPoint.Bottom;
                             }
-                            else if (screen.Height - y < (double)num)
+                            else if (screen.Height - y < 0)
                             {
                                 screen.SetHeight(0, true);
                             }
@@ -303,12 +302,12 @@ namespace brataza.Screenshot
                         }
                     case RectPoint.RightBottom:
                         {
-                            if (x < (double)num && screen.Width == num)
+                            if (x < 0 && screen.Width == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Right;
                                 mpoint = mpoint | RectPoint.Left;
                             }
-                            else if (x < (double)num)
+                            else if (x < 0)
                             {
                                 screen.SetWidth(0);
                             }
@@ -316,12 +315,12 @@ namespace brataza.Screenshot
                             {
                                 screen.SetWidth(x);
                             }
-                            if (y < (double)num && screen.Height == num)
+                            if (y < 0 && screen.Height == 0)
                             {
                                 mpoint = mpoint ^ RectPoint.Bottom;
                                 mpoint = mpoint | RectPoint.Top;
                             }
-                            else if (y < (double)num)
+                            else if (y < 0)
                             {
                                 screen.SetHeight(0);
                             }
@@ -439,17 +438,17 @@ namespace brataza.Screenshot
                     _isHandle = false;
                     return;
                 }
-                var sour = PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow);
+                var source = PresentationSource.FromVisual(System.Windows.Application.Current.MainWindow);
 
                 var xRatio = 1.0;
                 var yRatio = 1.0;
 
                 try
                 {
-                    if (sour != null)
+                    if (source != null)
                     {
-                        xRatio = sour.CompositionTarget.TransformToDevice.M11;
-                        yRatio = sour.CompositionTarget.TransformToDevice.M22;
+                        xRatio = source.CompositionTarget.TransformToDevice.M11;
+                        yRatio = source.CompositionTarget.TransformToDevice.M22;
                     }
                 }
                 catch

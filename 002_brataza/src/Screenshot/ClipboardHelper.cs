@@ -8,7 +8,7 @@ namespace brataza.Screenshot
 {
     public static class ClipboardHelper
     {
-        private static readonly char[] _byteCount = new char[1];
+        private static readonly char[] _charBuffer = new char[1];
 
         private const string StartFragment = "<!--StartFragment-->";
 
@@ -148,9 +148,9 @@ namespace brataza.Screenshot
             end = end > -1 ? end : sb.Length;
             for ( int i = start; i < end; i++ )
             {
-                _byteCount[0] = sb[i];
+                _charBuffer[0] = sb[i];
                 // Each half of a surrogate pair counts 2 of the pair's 4 UTF-8 bytes.
-                count += char.IsSurrogate(sb[i]) ? 2 : Encoding.UTF8.GetByteCount(_byteCount);
+                count += char.IsSurrogate(sb[i]) ? 2 : Encoding.UTF8.GetByteCount(_charBuffer);
             }
             return count;
         }
@@ -248,7 +248,7 @@ namespace brataza.Screenshot
             try
             {
                 if ( string.IsNullOrEmpty(h) ) return string.Empty;
-                var begin = h.IndexOf(StartFragment) + 20;
+                var begin = h.IndexOf(StartFragment) + StartFragment.Length;
                 var end = h.IndexOf(EndFragment);
                 return h.Substring(begin, end - begin);
             }

@@ -72,18 +72,15 @@ namespace brataza.Translator
 
         public async Task<TranslatedData> TranslateAsync(RawData rawData)
         {
-            TranslatedData result = await TranslateTask(rawData);
-            return result;
+            return await TranslateTask(rawData);
         }
 
         private Task<TranslatedData> TranslateTask(RawData rawData)
         {
-            var result = Task.Run(() =>
+            return Task.Run(() =>
             {
                 return this.Translate(rawData);
             });
-
-            return result;
         }
     }
 }

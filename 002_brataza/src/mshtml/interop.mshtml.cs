@@ -6,13 +6,11 @@ using System.Runtime.CompilerServices;
 namespace mshtml {
 
     /// <summary>The type <c>HTMLDocumentEvents2_onclickEventHandler</c>.</summary>
-    [TypeIdentifier("3050f1c5-98b5-11cf-bb82-00aa00bdce0b", "mshtml.HTMLDocumentEvents2_onclickEventHandler" +
-        "")]
+    [TypeIdentifier("3050f1c5-98b5-11cf-bb82-00aa00bdce0b", "mshtml.HTMLDocumentEvents2_onclickEventHandler")]
     public delegate bool HTMLDocumentEvents2_onclickEventHandler([In, MarshalAs(UnmanagedType.Interface)] IHTMLEventObj pEvtObj);
 
     /// <summary>The type <c>HTMLDocumentEvents2_onreadystatechangeEventHandler</c>.</summary>
-    [TypeIdentifier("3050f1c5-98b5-11cf-bb82-00aa00bdce0b", "mshtml.HTMLDocumentEvents2_onreadystatechang" +
-        "eEventHandler")]
+    [TypeIdentifier("3050f1c5-98b5-11cf-bb82-00aa00bdce0b", "mshtml.HTMLDocumentEvents2_onreadystatechangeEventHandler")]
     public delegate void HTMLDocumentEvents2_onreadystatechangeEventHandler([In, MarshalAs(UnmanagedType.Interface)] IHTMLEventObj pEvtObj);
 
     /// <summary>The interface <c>IHTMLDocument</c>.</summary>

@@ -37,20 +37,16 @@ namespace brataza.Google.GoogleAnalytics
 
         public static string GetNO4Action(AssistContext assistContext)
         {
-            string noAction = string.Format(FORMAT_ACTION_NO4,
+            return string.Format(FORMAT_ACTION_NO4,
                 assistContext?.Application,
                 assistContext?.ContextLevel1?.Name);
-
-            return noAction;
         }
 
         public static string GetNO5Action(AssistContext assistContext)
         {
-            string noAction = string.Format(FORMAT_ACTION_NO5,
+            return string.Format(FORMAT_ACTION_NO5,
                  assistContext?.Application,
                  assistContext?.ContextLevel1?.Name);
-
-            return noAction;
         }
 
         public static string GetNO6Action(AssistContext assistContext)
@@ -62,8 +58,7 @@ namespace brataza.Google.GoogleAnalytics
 
             // With level 1 "Edit", level 2 "Paste", no level 3, screen "Main" and an empty error,
             // the result is "Word Feedback \ Edit \ Paste \ Main".
-            string no6Action = GetNO4Action(assistContext) + lv2 + lv3 + screen + error;
-            return no6Action;
+            return GetNO4Action(assistContext) + lv2 + lv3 + screen + error;
         }
 
         public static string GetNO7Action(AssistContext assistContext)
@@ -73,8 +68,7 @@ namespace brataza.Google.GoogleAnalytics
             string screen = FormatColumnValue(assistContext?.ContextScreen?.Name);
             string error = FormatColumnValue(assistContext?.ContextError?.Name);
 
-            string no7Action = GetNO5Action(assistContext) + lv2 + lv3 + screen + error;
-            return no7Action;
+            return GetNO5Action(assistContext) + lv2 + lv3 + screen + error;
         }
 
         public static string GetNO8Action(string appName)

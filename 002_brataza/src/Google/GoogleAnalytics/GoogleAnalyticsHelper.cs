@@ -35,7 +35,7 @@ namespace brataza.Google.GoogleAnalytics
             // down.
             var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             tracker = new Tracker(trackingID, domain, version, false) {CId = gaClintId};
-            tracker.AppName = "BriveVan";
+            tracker.AppName = Constants.appName;
             tracker.Language = System.Threading.Thread.CurrentThread.CurrentUICulture.ToString();
             var rect = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             tracker.Resolution = $"{rect.Width}x{rect.Height}";
@@ -52,7 +52,7 @@ namespace brataza.Google.GoogleAnalytics
             }
 
             tracker.UseSsl = true;
-            tracker.UserAgent = $"{"BackItUp"}/{version} ({Environment.OSVersion.Platform};" +
+            tracker.UserAgent = $"BackItUp/{version} ({Environment.OSVersion.Platform};" +
                 $" {Environment.OSVersion.Version}; {Environment.OSVersion.VersionString})";
             return true;
         }
